@@ -1,0 +1,18 @@
+using ElmeTia.DataStorage;
+using ElmeTia.ViewModel;
+using System.Threading.Tasks;
+using Wilcom.Core;
+
+namespace ElmeTia.Model.Happy
+{
+    class NullHappyMachineUploader : IHappyMachineUploader
+    {
+        /// <summary>
+        /// Returns null, not a completed Task.
+        /// </summary>
+        public Task UploadFile(string designFilePath, string headerFilePath, string machineID)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.CompilerServices;
+using ElmeTia.Model.DataAccess;
+using Microsoft.EntityFrameworkCore;
+
+namespace ElmeTia.Model
+{
+    /// <summary>
+    /// Single step that runs the application upgrade.
+    /// </summary>
+    public interface IApplicationUpgrader
+    {
+        void ApplicationUpgrade();
+    }
+}

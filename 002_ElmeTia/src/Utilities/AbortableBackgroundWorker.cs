@@ -1,0 +1,42 @@
+using System.ComponentModel;
+using System.Threading;
+
+namespace ElmeTia.Utilities
+{
+    class AbortableBackgroundWorker : BackgroundWorker
+    {
+        private Thread workerThread;
+
+        /// <summary>
+        /// Records the worker thread so Abort can target it. An abort during DoWork ends as a
+        /// cancellation rather than an error.
+        /// </summary>
+        protected override void OnDoWork(DoWorkEventArgs e)
+        {
+            workerThread = Thread.CurrentThread;
+            try
+            {
+                base.OnDoWork(e);
+            }
+            catch (ThreadAbortException)
+            {
+                e.Cancel = true; //We must set Cancel property to true!
+                Thread.ResetAbort(); //Prevents ThreadAbortException propagation
+            }
+        }
+
+        /// <summary>
+        /// Disposes the worker even when DoWork never started.
+        /// </summary>
+        public void Abort()
+        {
+            if (workerThread != null)
+            {
+                workerThread.Abort();
+                workerThread = null;
+            }
+
+            Dispose();
+        }
+    }
+}

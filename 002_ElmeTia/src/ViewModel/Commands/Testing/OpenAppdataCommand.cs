@@ -1,0 +1,15 @@
+using System.Diagnostics;
+
+namespace ElmeTia.ViewModel.Commands.Testing
+{
+    public class OpenAppdataCommand : RelayCommand
+    {
+        /// <summary>
+        /// Opens the application data folder in Windows Explorer.
+        /// </summary>
+        public OpenAppdataCommand()
+            : base(param => Process.Start(CommonApp.ApplicationDataFolder))
+        {
+        }
+    }
+}

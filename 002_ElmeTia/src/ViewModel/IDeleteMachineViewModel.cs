@@ -1,0 +1,13 @@
+using ElmeTia.ViewModel.Commands;
+
+namespace ElmeTia.ViewModel
+{
+    public interface IDeleteMachineViewModel : IViewModel
+    {
+        /// <summary>
+        /// Exposes the concrete RemoveMachineCommand type rather than ICommand, unlike
+        /// IAboutViewModel.
+        /// </summary>
+        RemoveMachineCommand RemoveMachineCommand { get; }
+    }
+}

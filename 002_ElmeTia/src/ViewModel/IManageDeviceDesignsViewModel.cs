@@ -1,0 +1,16 @@
+using System;
+
+namespace ElmeTia.ViewModel
+{
+    /// <summary>
+    /// Provides the API for the ManageDevicesView's ViewModel
+    /// </summary>
+    public interface IManageDeviceDesignsViewModel : IViewModel, IDisposable
+    {
+        /// <summary>
+        /// Returns the concrete ManageDesignsDeviceViewModel, not an interface, so callers depend
+        /// on that class.
+        /// </summary>
+        ManageDesignsDeviceViewModel Device { get; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+
+namespace ElmeTia.ViewModel
+{
+    public interface IManageMachineConnectionsViewModel : IViewModel, IDisposable
+    {
+        /// <summary>
+        /// ObservableCollection lets bound lists update as connections are added or removed.
+        /// </summary>
+        ObservableCollection<IMachineConnectionViewModel> Connections { get; }
+        ICommand EditConnectionCommand { get; }
+
+        void HandleSwitchViewMode();
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using ElmeTia.Model.Database;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace ECMigrations.Migrations
+{
+    [DbContext(typeof(DatabaseContext))]
+    [Migration("20250806050730_ECDevice_AddNeedlesCount")]
+    partial class ECDevice_AddNeedlesCount
+    {
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+            modelBuilder.HasAnnotation("ProductVersion", "2.2.6-servicing-10079");
+
+            modelBuilder.Entity("ElmeTia.Model.Database.KeyDbValues", b =>
+                {
+                    b.Property<string>("ContainerName")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("SSHPublicKey")
+                        .IsRequired();
+
+                    b.HasKey("ContainerName");
+
+                    b.ToTable("KeyStorage");
+                });
+
+            modelBuilder.Entity("ElmeTia.Model.DesignFileItem", b =>
+                {
+                    b.Property<string>("Name")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<byte[]>("Contents");
+
+                    b.Property<DateTime>("DateModified");
+
+                    b.Property<int>("Size");
+
+                    b.HasKey("Name");
+
+                    b.ToTable("Designs");
+                });
+
+            modelBuilder.Entity("ElmeTia.Model.ECDevice", b =>
+                {
+                    b.Property<string>("ID")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool>("AutoDeletionEnabled");
+
+                    b.Property<bool>("AutoDeletionOnPull");
+
+                    b.Property<string>("BasicAuthPassword")
+                        .IsRequired();
+
+                    b.Property<bool>("EnableCompatibilityMode")
+                        .ValueGeneratedOnAdd()
+                        .HasDefaultValue(false);
+
+                    b.Property<int>("FirmwareVariant");
+
+                    b.Property<string>("FirmwareVersion")
+                        .IsRequired();
+
+                    b.Property<int>("HeadsCount");
+
+                    b.Property<bool>("IsLegal")
+                        .ValueGeneratedOnAdd()
+                        .HasDefaultValue(false);
+
+                    b.Property<bool>("IsUpdating");
+
+                    b.Property<string>("MachineBrand")
+                        .IsRequired();
+
+                    b.Property<string>("MachineModel")
+                        .IsRequired();
+
+                    b.Property<int>("MemoryAvailable");
+
+                    b.Property<int>("MemorySize");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(128)
+                        .IsUnicode(true);
+
+                    b.Property<int>("NeedlesCount");
+
+                    b.Property<string>("NetworkSSID")
+                        .IsRequired()
+                        .HasMaxLength(32)
+                        .IsUnicode(true);
+
+                    b.Property<string>("OutputFolder")
+                        .IsRequired();
+
+                    b.Property<bool?>("QueuedAutoDeletionEnabledValue")
+                        .ValueGeneratedOnAdd()
+                        .HasDefaultValue(null);
+
+                    b.Property<bool>("RotateDesign");
+
+                    b.Property<int>("SecurityType");
+
+                    b.Property<bool>("SerialEnabled");
+
+                    b.Property<double>("StorageUsed");
+
+                    b.HasKey("ID");
+
+                    b.ToTable("Devices");
+                });
+
+            modelBuilder.Entity("ElmeTia.Model.ECDevice", b =>
+                {
+                    b.OwnsOne("ElmeTia.Model.OutputFileTypeData", "OutputFileType", b1 =>
+                        {
+                            b1.Property<string>("ECDeviceID");
+
+                            b1.Property<string>("Description")
+                                .IsRequired();
+
+                            b1.Property<string>("Extension")
+                                .IsRequired();
+
+                            b1.HasKey("ECDeviceID");
+
+                            b1.ToTable("OutputFileTypes");
+
+                            b1.HasOne("ElmeTia.Model.ECDevice")
+                                .WithOne("OutputFileType")
+                                .HasForeignKey("ElmeTia.Model.OutputFileTypeData", "ECDeviceID")
+                                .OnDelete(DeleteBehavior.Cascade);
+                        });
+
+                    b.OwnsOne("ElmeTia.Model.USBEmulationProfile", "EmulationProfile", b1 =>
+                        {
+                            b1.Property<string>("ECDeviceID");
+
+                            b1.Property<string>("Manufacturer")
+                                .IsRequired();
+
+                            b1.Property<string>("ProductID")
+                                .IsRequired();
+
+                            b1.Property<string>("ProductName")
+                                .IsRequired();
+
+                            b1.Property<string>("VendorID")
+                                .IsRequired();
+
+                            b1.HasKey("ECDeviceID");
+
+                            b1.ToTable("EmulationProfiles");
+
+                            b1.HasOne("ElmeTia.Model.ECDevice")
+                                .WithOne("EmulationProfile")
+                                .HasForeignKey("ElmeTia.Model.USBEmulationProfile", "ECDeviceID")
+                                .OnDelete(DeleteBehavior.Cascade);
+                        });
+                });
+        }
+    }
+}
