@@ -55,7 +55,7 @@ namespace ElmeTia.Utilities
 
                 // Not owned on creation; ownership is only taken in HubAlreadyRunningLocally.
                 // Whether the mutex was newly created is ignored.
-                appMutex = new Mutex(false, appMutexName, out _, securitySettings);
+                appMutex = MutexAcl.Create(false, appMutexName, out _, securitySettings);
             }
         }
         /// <summary>

@@ -1,0 +1,9 @@
+namespace ElmeTia.Model.DeviceDiscovery
+{
+    public enum PortChangedEventType
+    {
+        Insertion,
+        Removal,
+        Detect
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElmeTia.Model.Happy
+{
+    public enum HappyMachineError
+    {
+        Busy,
+        NotFound,
+        CommunicationFailed
+    }
+}
