@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using DraneZa;
 using ElmeTia.Logging;
@@ -10,12 +9,6 @@ namespace ElmeTia.Tests
     [Collection("Global state")]
     public class ResourcesAndLoggingTests
     {
-        private class Strings : IResourceDictionary
-        {
-            public readonly Dictionary<object, object> Values = new Dictionary<object, object>();
-            public object this[object key] => Values.TryGetValue(key, out var value) ? value : null;
-        }
-
         private class Keys
         {
             public static string FIRST_KEY;
@@ -26,25 +19,13 @@ namespace ElmeTia.Tests
         [Fact]
         public void ResManagerLooksUpFormatsAndReportsMissingKeys()
         {
-            var previous = DraneZa.ResourceDictionary.TheResources;
-            var strings = new Strings();
-            strings.Values[StrKeys.IDS_YES] = "Yes";
-            strings.Values[StrKeys.IDS_TAG_FORMAT] = "{0} ({1})";
-            DraneZa.ResourceDictionary.TheResources = strings;
-            try
-            {
-                Assert.Equal("Yes", ResManager.GetString(StrKeys.IDS_YES));
-                Assert.Equal("hub (A1)", ResManager.GetFormattedString(StrKeys.IDS_TAG_FORMAT, "hub", "A1"));
-                Assert.Equal("{0} ({1})", ResManager.GetFormattedString(StrKeys.IDS_TAG_FORMAT, "hub"));
+            Assert.Equal("Yes", ResManager.GetString(StrKeys.IDS_YES));
+            Assert.Equal("The changes could not be applied to the device: refused", ResManager.GetFormattedString(StrKeys.IDS_APPLY_CHANGES_FAILED, "refused"));
+            Assert.Equal("The changes could not be applied to the device: {0}", ResManager.GetFormattedString(StrKeys.IDS_APPLY_CHANGES_FAILED));
 
-                var missing = Assert.Throws<InvalidResourceException>(() => ResManager.GetString(StrKeys.IDS_NONE));
-                Assert.Contains("IDS_NONE", missing.Message);
-                Assert.Throws<InvalidResourceException>(() => ResManager.GetStrings(new[] { StrKeys.IDS_YES, StrKeys.IDS_NONE }));
-            }
-            finally
-            {
-                DraneZa.ResourceDictionary.TheResources = previous;
-            }
+            var missing = Assert.Throws<InvalidResourceException>(() => ResManager.GetString("IDS_NOT_A_KEY"));
+            Assert.Contains("IDS_NOT_A_KEY", missing.Message);
+            Assert.Throws<InvalidResourceException>(() => ResManager.GetStrings(new[] { StrKeys.IDS_YES, "IDS_NOT_A_KEY" }));
         }
 
         [Fact]

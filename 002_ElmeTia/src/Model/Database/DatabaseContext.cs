@@ -1,4 +1,3 @@
-using ElmeTia.Data;
 using ElmeTia.Model.Brother;
 using ElmeTia.Model.Happy;
 using ElmeTia.Model.Security;
@@ -89,8 +88,6 @@ namespace ElmeTia.Model.Database
         {
             modelBuilder.ApplyConfiguration(new DeviceConfiguration());
             modelBuilder.ApplyConfiguration(new DesignFileItemConfiguration());
-            modelBuilder.ApplyConfiguration(new USBEmulationProfileConfiguration());
-            modelBuilder.ApplyConfiguration(new OutputFileTypeDataConfiguration());
             modelBuilder.ApplyConfiguration(new KeyStorageConfiguration());
             modelBuilder.ApplyConfiguration(new BrotherMachineConfiguration());
             modelBuilder.ApplyConfiguration(new HappyMachineConfiguration());
@@ -139,8 +136,8 @@ namespace ElmeTia.Model.Database
 
             // Both owned types hang off the shadow key "ECDeviceID" in their own tables, one row
             // per device.
-            builder.OwnsOne(device => device.EmulationProfile).HasForeignKey("ECDeviceID");
-            builder.OwnsOne(device => device.OutputFileType).HasForeignKey("ECDeviceID");
+            builder.OwnsOne(device => device.EmulationProfile, new USBEmulationProfileConfiguration().Configure);
+            builder.OwnsOne(device => device.OutputFileType, new OutputFileTypeDataConfiguration().Configure);
 
             // Remove des données non persistentes
             builder.Ignore("MachineStatus");
@@ -153,11 +150,12 @@ namespace ElmeTia.Model.Database
     }
 
 
-    internal class USBEmulationProfileConfiguration : IEntityTypeConfiguration<USBEmulationProfile>
+    internal class USBEmulationProfileConfiguration
     {
-        public void Configure(EntityTypeBuilder<USBEmulationProfile> builder)
+        public void Configure(OwnedNavigationBuilder<DeviceModel, USBEmulationProfile> builder)
         {
             builder.ToTable("EmulationProfiles");
+            builder.WithOwner().HasForeignKey("ECDeviceID");
 
             builder.Property(profile => profile.VendorID).IsRequired();
             builder.Property(profile => profile.ProductID).IsRequired();
@@ -167,11 +165,12 @@ namespace ElmeTia.Model.Database
     }
 
 
-    internal class OutputFileTypeDataConfiguration : IEntityTypeConfiguration<OutputFileTypeData>
+    internal class OutputFileTypeDataConfiguration
     {
-        public void Configure(EntityTypeBuilder<OutputFileTypeData> builder)
+        public void Configure(OwnedNavigationBuilder<DeviceModel, OutputFileTypeData> builder)
         {
             builder.ToTable("OutputFileTypes");
+            builder.WithOwner().HasForeignKey("ECDeviceID");
 
             builder.Property(outputFileType => outputFileType.Description).IsRequired();
             builder.Property(outputFileType => outputFileType.Extension).IsRequired();
