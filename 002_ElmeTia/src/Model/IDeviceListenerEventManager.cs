@@ -42,6 +42,8 @@ namespace ElmeTia.Model
 
         event DeviceListenerEventHandler WifiDisconnected;
 
+        event DeviceListenerEventHandler WifiRollback;
+
         event DeviceListenerEventHandler BarcodeScannerConnected;
 
         event DeviceListenerEventHandler BarcodeScannerDisconnected;

@@ -86,7 +86,7 @@ namespace ElmeTia.Utilities
         /// Registers the typed factories.
         /// </summary>
         /// <param name="container">The container.</param>
-        public static void RegisterTypedFactories(IWindsorContainer container)
+        public static void RegisterTypedFactories(this IWindsorContainer container)
         {
             // The facility must be added before the AsFactory registrations below, which depend on
             // it.

@@ -1,0 +1,4 @@
+namespace ElmeTia.Model.DeviceDiscovery
+{
+    public delegate void AdaptersChangedEventHandler(object sender, AdaptersChangedEventArgs e);
+}
