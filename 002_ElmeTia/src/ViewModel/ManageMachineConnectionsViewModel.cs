@@ -1,6 +1,5 @@
 using ElmeTia.View;
 using ElmeTia.ViewModel;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

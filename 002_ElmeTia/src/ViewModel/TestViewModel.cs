@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
-using Wilcom.Collections;
+using Ixsara.Collections;
 using ElmeTia.Model;
 using ElmeTia.Model.Brother;
 using ElmeTia.Model.DeviceAPI;

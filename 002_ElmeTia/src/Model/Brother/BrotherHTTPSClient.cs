@@ -1,6 +1,4 @@
 using ElmeTia.Logging;
-using Wilcom.Security;
-using Wilcom.Web;
 using Newtonsoft.Json;
 using System;
 using System.Net;

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using Wilcom.Collections;
+using Ixsara.Collections;
 
 namespace ElmeTia.Model.Brother
 {

@@ -1,7 +1,5 @@
 using ElmeTia.ViewModel;
 using System.Net;
-using Wilcom.Core;
-using Wilcom.Utility;
 
 namespace ElmeTia.Model.Happy
 {

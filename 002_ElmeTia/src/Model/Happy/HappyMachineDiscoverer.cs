@@ -7,8 +7,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Wilcom.Collections;
-using Wilcom.Utility;
+using Ixsara.Collections;
 
 namespace ElmeTia.Model.Happy
 {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using Wilcom.Collections;
+using Ixsara.Collections;
 
 namespace ElmeTia.Model.Happy
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Timers;
-using Wilcom.Collections;
+using Ixsara.Collections;
 
 namespace ElmeTia.Model.Happy
 {

@@ -1,7 +1,6 @@
 using ElmeTia.DataStorage;
 using ElmeTia.ViewModel;
 using System.Threading.Tasks;
-using Wilcom.Core;
 
 namespace ElmeTia.Model.Happy
 {

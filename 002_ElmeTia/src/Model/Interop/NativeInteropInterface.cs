@@ -9,7 +9,6 @@ using ElmeTia.Model.DeviceAPI;
 using ElmeTia.Model.Security;
 using ElmeTia.Model.HTTPSServer;
 using ElmeTia.Model.Product;
-using Ixsara.Collections;
 
 namespace ElmeTia.Model.Interop
 {
