@@ -1,0 +1,9 @@
+namespace ElmeTia.View
+{
+    /// <summary>
+    /// Machine connection help window, opened by OpenWindowCommand.
+    /// </summary>
+    public interface IMachineConnectionHelpView : IView
+    {
+    }
+}
