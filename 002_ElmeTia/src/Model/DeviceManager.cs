@@ -18,8 +18,6 @@ using ElmeTia.Model.Database;
 using ElmeTia.Model.DeviceAPI;
 using ElmeTia.Model.Product;
 using ElmeTia.Model.SFTP;
-using ElmeTia.Model.XIR;
-using ElmeTia.Model.DeviceLog;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using DraneZa;

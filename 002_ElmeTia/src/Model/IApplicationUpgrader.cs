@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using ElmeTia.Model.DataAccess;
 using Microsoft.EntityFrameworkCore;
 
 namespace ElmeTia.Model

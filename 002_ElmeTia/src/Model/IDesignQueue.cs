@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Dynamic;
 using System.IO;
 using ElmeTia.Logging;
-using ElmeTia.Model.DataAccess;
 using ElmeTia.Model.DeviceAPI;
 using ElmeTia.Model.SFTP;
 using Microsoft.EntityFrameworkCore;

@@ -1,8 +1,6 @@
 using ElmeTia.Model;
-using ElmeTia.Model.DataAccess;
 using ElmeTia.Model.DeviceAPI;
 using ElmeTia.Logging;
-using ElmeTia.Model.ServerAPI;
 
 namespace ElmeTia.Model
 {

@@ -5,9 +5,9 @@ using System.Windows;
 
 namespace ElmeTia.Utilities
 {
-    internal class LifetimeManagement
+    internal static class LifetimeManagement
     {
-        public static void DestroyOnClose(IView view, IViewFactory viewFactory)
+        public static void DestroyOnClose(this IView view, IViewFactory viewFactory)
         {
             RunOnClose(view, () => viewFactory.DestroyView(view));
         }

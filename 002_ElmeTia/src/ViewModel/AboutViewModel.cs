@@ -2,13 +2,13 @@ using System;
 using System.Windows;
 using ElmeTia.Model;
 using ElmeTia.Model.Brother;
-using ElmeTia.Model.Exceptions;
 using ElmeTia.Model.Product;
 using ElmeTia.Utilities;
 using ElmeTia.ViewModel.Commands;
 using ElmeTia.ViewModel;
 using DraneZa;
 using System.Windows.Input;
+using ElmeTia.Resources;
 namespace ElmeTia.ViewModel
 {
     public class AboutViewModel : IAboutViewModel

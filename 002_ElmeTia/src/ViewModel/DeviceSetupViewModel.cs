@@ -7,8 +7,6 @@ using ElmeTia.ViewModel.Commands;
 using ElmeTia.Logging;
 using ElmeTia.View;
 using ElmeTia.Utilities;
-using ElmeTia.ViewModel.State;
-using ElmeTia.ViewModel.State.Events;
 
 namespace ElmeTia.ViewModel
 {

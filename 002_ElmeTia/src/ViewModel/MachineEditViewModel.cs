@@ -1,5 +1,4 @@
 using ElmeTia.Model;
-using ElmeTia.Model.Exceptions;
 using ElmeTia.Model.Happy;
 using ElmeTia.Model.Product;
 using ElmeTia.ViewModel;

@@ -3,6 +3,7 @@ using System.Windows.Input;
 using ElmeTia.Utilities;
 using ElmeTia.View;
 using ElmeTia.ViewModel.Commands;
+using ElmeTia.Resources;
 
 namespace ElmeTia.ViewModel
 {

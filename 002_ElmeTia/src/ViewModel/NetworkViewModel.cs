@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Linq;
 using ElmeTia;
 using ElmeTia.Model;
-using ElmeTia.Services;
 
 namespace ElmeTia.ViewModel
 {

@@ -3,7 +3,6 @@ using ElmeTia.Model.SFTP;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ElmeTia.Model.Settings;
 using ElmeTia.Utilities;
 using Renci.SshNet.Sftp;
 using System.IO;

@@ -1,4 +1,3 @@
-using ElmeTia.DataStorage;
 using ElmeTia.ViewModel;
 using System.Threading.Tasks;
 

@@ -2,7 +2,6 @@ using System;
 using ElmeTia.Logging;
 using ElmeTia.Utilities;
 using ElmeTia.View;
-using ElmeTia.ViewModel.Tools;
 using DraneZa;
 
 namespace ElmeTia.ViewModel.Commands

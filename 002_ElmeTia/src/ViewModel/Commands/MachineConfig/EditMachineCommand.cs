@@ -1,6 +1,5 @@
 using ElmeTia.Model.Brother;
 using ElmeTia.Utilities;
-using ElmeTia.ViewModel.Tools;
 using System;
 
 namespace ElmeTia.ViewModel.Commands.MachineConfig

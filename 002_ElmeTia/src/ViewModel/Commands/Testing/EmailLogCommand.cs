@@ -1,5 +1,6 @@
 using ElmeTia.Model;
 using DraneZa;
+using ElmeTia.Resources;
 
 namespace ElmeTia.ViewModel.Commands.Testing
 {

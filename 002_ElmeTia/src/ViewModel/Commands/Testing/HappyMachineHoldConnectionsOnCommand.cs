@@ -1,5 +1,5 @@
 using ElmeTia.Model.Happy;
-using ElmeTia.ViewModel.Tools;
+using ElmeTia.Utilities;
 using ElmeTia.Logging;
 
 namespace ElmeTia.ViewModel.Commands.Testing

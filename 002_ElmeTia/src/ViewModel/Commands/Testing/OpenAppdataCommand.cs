@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using ElmeTia.Resources;
 
 namespace ElmeTia.ViewModel.Commands.Testing
 {
