@@ -42,7 +42,7 @@ namespace ElmeTia.Model.Brother
             machines = new ObservableCollection<BrotherMachine>(database.ReadBrotherMachines());
             Machines = new ReadOnlyObservableCollection<BrotherMachine>(machines);
 
-            brotherMachineDiscoverer.OnlineMachines.CollectionChanged += OnlineMachinesChanged;
+            ((INotifyCollectionChanged)brotherMachineDiscoverer.OnlineMachines).CollectionChanged += OnlineMachinesChanged;
 
             brotherMachineDiscoverer.StartBackgroundDiscovery();
 
@@ -55,7 +55,7 @@ namespace ElmeTia.Model.Brother
 
         public void Dispose()
         {
-            brotherMachineDiscoverer.OnlineMachines.CollectionChanged -= OnlineMachinesChanged;
+            ((INotifyCollectionChanged)brotherMachineDiscoverer.OnlineMachines).CollectionChanged -= OnlineMachinesChanged;
         }
 
 

@@ -98,7 +98,7 @@ namespace ElmeTia.Model.DeviceDiscovery
             for (int i = 0; i < classGuids.Length; i++)
             {
                 IntPtr hDeviceInfoSet = NativeMethods.SetupDiGetClassDevs(ref classGuids[i], null, IntPtr.Zero, NativeMethods.DiGetClassFlags.DIGCF_PRESENT);
-                if (hDeviceInfoSet == IntPtr.Zero)
+                if (hDeviceInfoSet == new IntPtr(-1))
                 {
                     throw new Exception("Failed to get USB device information set");
                 }

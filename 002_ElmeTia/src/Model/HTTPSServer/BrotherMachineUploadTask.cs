@@ -107,7 +107,7 @@ namespace ElmeTia.Model.HTTPSServer
             // status is checked.
             brotherHttpsClient = brotherHttpsClientFactory.Create(machine.ID, machine.IPAddress);
 
-            if (machine.NetworkStatus != ElmeTia.Model.Utility.DeviceNetworkStatus.Connected)
+            if (machine.NetworkStatus != MachineConnectionNetworkStatus.Connected)
             {
                 Log.Error($"Failed to convert and upload design ({fileName}) sent from ES to Brother Machine (Tag {machineID}): Brother Machine not found.");
                 State = TaskState.ServerError;

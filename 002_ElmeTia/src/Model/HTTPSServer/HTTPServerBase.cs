@@ -6,6 +6,7 @@ namespace ElmeTia.Model.HTTPSServer {
   using ElmeTia.Logging;
   using Ceen;
   using Ceen.Httpd;
+  using Log = ElmeTia.Logging.Log;
 
 
   public interface IHTTPServer : IDisposable {

@@ -119,7 +119,7 @@ namespace ElmeTia.Model.HTTPSServer
             var machine = happyMachineManager.GetMachine(machineID);
 
             // A machine that is not connected is reported as ServerError and nothing is converted.
-            if (machine.NetworkStatus != ElmeTia.Model.Utility.DeviceNetworkStatus.Connected)
+            if (machine.NetworkStatus != MachineConnectionNetworkStatus.Connected)
             {
                 Log.Error($"Failed to convert and upload design ({fileName}) sent from ES to Happy Machine (Tag {machineID}): Happy Machine not found.");
                 State = TaskState.ServerError;

@@ -29,7 +29,7 @@ namespace ElmeTia.Model.HTTPSServer.Modules
             // When a Content-Type header is present, the charset is taken from it; without one the
             // body is decoded as UTF-8.
             System.Text.Encoding encoding = !String.IsNullOrEmpty(request.ContentType) ?
-                            Ceen.RequestUtility.GetEncodingForCharset(request)
+                            Ceen.RequestUtility.GetEncodingForContentType(request)
                             : System.Text.Encoding.UTF8;
 
             return await Ceen.RequestUtility.ReadAllAsStringAsync(request.Body, encoding);

@@ -50,7 +50,7 @@ namespace ElmeTia.Model.HTTPSServer.Modules
                 Log.Exception(e);
                 // The handler's chosen status is sent back, so throwing HttpException is how
                 // handlers return non-200 errors.
-                context.Response.StatusCode = e.StatusCode;
+                context.Response.StatusCode = (Ceen.HttpStatusCode)e.StatusCode;
             }
             catch (Exception e)
             {
