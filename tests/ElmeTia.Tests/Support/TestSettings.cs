@@ -10,9 +10,10 @@ namespace ElmeTia.Tests.Support
     {
         public event EventHandler ProxySettingsChangedEvent;
 
-        public void Upgrade()
-        {
-        }
+        /// <summary>Counts the calls; values stay as they are.</summary>
+        public int Upgrades { get; private set; }
+
+        public void Upgrade() => Upgrades++;
 
         public string SelectedAdapterDescription { get; set; } = "";
         public bool UseDefaultProxySettings { get; set; } = true;
