@@ -226,9 +226,9 @@ namespace ElmeTia.Model.Happy
                                     stream.Read(buffer, 0, buffer.Length);
                                 }
 
-                                stream.Write(HappyMachineConstants.initiateConnectionData,
+                                stream.Write(HappyMachineConstants.initiateCommandData,
                                              0,
-                                             HappyMachineConstants.initiateConnectionData.Length);
+                                             HappyMachineConstants.initiateCommandData.Length);
 
                                 var bytesRead = stream.Read(buffer, 0, buffer.Length);
                                 if (bytesRead == 0 || machineClient.Value.Connected == false)

@@ -109,7 +109,7 @@ namespace ElmeTia.Model.Happy
             var stream = client.GetStream();
             // The reply to these bytes must be exactly 66 bytes long; any extra data is drained
             // before parsing.
-            stream.Write(HappyMachineConstants.initiateConnectionData, 0, HappyMachineConstants.initiateConnectionData.Length);
+            stream.Write(HappyMachineConstants.initiateCommandData, 0, HappyMachineConstants.initiateCommandData.Length);
 
             var buffer = new byte[HappyMachineConstants.READ_BUFFER_SIZE];
             var bytesRead = stream.Read(buffer, 0, buffer.Length);
