@@ -1,6 +1,7 @@
 // Stand-in for the native engine (ECNativeInterface.dll), which is not rebuilt: a managed
 // INativeInteropInterface for tests. Its licence calls always refuse. A design conversion copies
-// the file, as the renderer is not rebuilt. Certificates are made here: the hub's own, and one per
+// the file, as the renderer is not rebuilt, and writes the companion files a test names beside it
+// (a renderer writes, for example, a header beside some formats). Certificates are made here: the hub's own, and one per
 // device that a test registers with AddDeviceCertificate.
 using System;
 using System.Collections.Generic;
@@ -33,6 +34,12 @@ namespace ElmeTia.Stubs.Hosts
         public byte[] ClientPassword { get; set; } = Encoding.UTF8.GetBytes("design-software-secret");
 
         public List<string> ConvertedFiles { get; } = new List<string>();
+
+        /// <summary>
+        /// Files each conversion also writes beside its output, with the output's base name: the
+        /// extension (for example ".HP1") and the bytes the test gives.
+        /// </summary>
+        public Dictionary<string, byte[]> CompanionFiles { get; } = new Dictionary<string, byte[]>();
 
         public void AddDeviceCertificate(string deviceTag, X509Certificate2 certificate)
         {
@@ -76,6 +83,10 @@ namespace ElmeTia.Stubs.Hosts
         {
             File.Copy(inputFilePath, outputFilePath, true);
             ConvertedFiles.Add(outputFilePath);
+            foreach (var companion in CompanionFiles)
+            {
+                File.WriteAllBytes(Path.ChangeExtension(outputFilePath, companion.Key), companion.Value);
+            }
             return 0;
         }
 
