@@ -1,8 +1,8 @@
 // Stand-in for the native engine (ECNativeInterface.dll), which is not rebuilt: a managed
 // INativeInteropInterface for tests. Its licence calls always refuse. A design conversion copies
 // the file, as the renderer is not rebuilt, and writes the companion files a test names beside it
-// (a renderer writes, for example, a header beside some formats). Certificates are made here: the hub's own, and one per
-// device that a test registers with AddDeviceCertificate.
+// (a renderer writes, for example, a header beside some formats). Certificates are made here: the
+// hub's own, and one per device that a test registers with AddDeviceCertificate.
 using System;
 using System.Collections.Generic;
 using System.IO;
