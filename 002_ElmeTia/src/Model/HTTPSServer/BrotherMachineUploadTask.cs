@@ -103,9 +103,6 @@ namespace ElmeTia.Model.HTTPSServer
         private async Task RunAsync(string machineID, string fileName, MemoryStream fileContents, DesignConversionOptions fileOptions)
         {
             var machine = brotherMachineManager.GetMachine(machineID);
-            // The client is created from the machine's ID and IP address before its connection
-            // status is checked.
-            brotherHttpsClient = brotherHttpsClientFactory.Create(machine.ID, machine.IPAddress);
 
             if (machine.NetworkStatus != MachineConnectionNetworkStatus.Connected)
             {
@@ -115,6 +112,7 @@ namespace ElmeTia.Model.HTTPSServer
             }
             else
             {
+                brotherHttpsClient = brotherHttpsClientFactory.Create(machine.ID, machine.IPAddress);
                 try
                 {
                     State = TaskState.Uploading;
