@@ -125,8 +125,8 @@ namespace ElmeTia.ViewModel
 
             // Both discoverers share one handler, which tells the machine types apart by their
             // type.
-            brotherMachineDiscoverer.OnlineMachines.CollectionChanged += HandleUpdateRealDiscoveredMachineList;
-            happyMachineDiscoverer.OnlineMachines.CollectionChanged += HandleUpdateRealDiscoveredMachineList;
+            ((INotifyCollectionChanged)brotherMachineDiscoverer.OnlineMachines).CollectionChanged += HandleUpdateRealDiscoveredMachineList;
+            ((INotifyCollectionChanged)happyMachineDiscoverer.OnlineMachines).CollectionChanged += HandleUpdateRealDiscoveredMachineList;
             outputFileTypeListViewModelBrother.PropertyChanged += OutputFileTypeListViewModel_PropertyChanged;
             outputFileTypeListViewModelHappy.PropertyChanged += OutputFileTypeListViewModel_PropertyChanged;
         }
@@ -137,8 +137,8 @@ namespace ElmeTia.ViewModel
             viewModelFactory.Destroy(this.outputFileTypeListViewModelBrother);
             viewModelFactory.Destroy(this.outputFileTypeListViewModelHappy);
             // Detaching these handlers stops the discoverers from holding on to this view model.
-            BrotherMachineDiscoverer.OnlineMachines.CollectionChanged -= HandleUpdateRealDiscoveredMachineList;
-            happyMachineDiscoverer.OnlineMachines.CollectionChanged -= HandleUpdateRealDiscoveredMachineList;
+            ((INotifyCollectionChanged)BrotherMachineDiscoverer.OnlineMachines).CollectionChanged -= HandleUpdateRealDiscoveredMachineList;
+            ((INotifyCollectionChanged)happyMachineDiscoverer.OnlineMachines).CollectionChanged -= HandleUpdateRealDiscoveredMachineList;
             outputFileTypeListViewModelBrother.PropertyChanged -= OutputFileTypeListViewModel_PropertyChanged;
             outputFileTypeListViewModelHappy.PropertyChanged -= OutputFileTypeListViewModel_PropertyChanged;
         }

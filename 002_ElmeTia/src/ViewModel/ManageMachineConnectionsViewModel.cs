@@ -136,8 +136,8 @@ namespace ElmeTia.ViewModel
 
             this.deviceManager.DevicesView.CollectionChanged += DevicesCollectionChanged;
 
-            brotherMachineManager.Machines.CollectionChanged += MachinesCollectionChanged;
-            happyMachineManager.Machines.CollectionChanged += MachinesCollectionChanged;
+            ((INotifyCollectionChanged)brotherMachineManager.Machines).CollectionChanged += MachinesCollectionChanged;
+            ((INotifyCollectionChanged)happyMachineManager.Machines).CollectionChanged += MachinesCollectionChanged;
 
             licenseChecker.LicenseServerConnectionChanged += LicenseServerConnectionChanged;
 
@@ -181,8 +181,8 @@ namespace ElmeTia.ViewModel
 
             licenseChecker.LicenseServerConnectionChanged -= LicenseServerConnectionChanged;
 
-            brotherMachineManager.Machines.CollectionChanged -= MachinesCollectionChanged;
-            happyMachineManager.Machines.CollectionChanged -= MachinesCollectionChanged;
+            ((INotifyCollectionChanged)brotherMachineManager.Machines).CollectionChanged -= MachinesCollectionChanged;
+            ((INotifyCollectionChanged)happyMachineManager.Machines).CollectionChanged -= MachinesCollectionChanged;
             deviceManager.DevicesView.CollectionChanged -= DevicesCollectionChanged;
 
             // Frees every command made with this instance as owner in the constructor.

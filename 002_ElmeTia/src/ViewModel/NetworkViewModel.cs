@@ -105,9 +105,9 @@ namespace ElmeTia.ViewModel
         public bool RequiresUserName => SelectedSecurityType == WifiAuth.WPAEnterprise;
 
         /// <summary>
-        /// True for every security type except Open.
+        /// True for every security type except None (an open network).
         /// </summary>
-        public bool RequiresPassword => SelectedSecurityType != WifiAuth.Open;
+        public bool RequiresPassword => SelectedSecurityType != WifiAuth.None;
 
         public WifiAuth SelectedSecurityType
         {

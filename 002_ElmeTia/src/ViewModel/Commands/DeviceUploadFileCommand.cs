@@ -51,7 +51,7 @@ namespace ElmeTia.ViewModel.Commands
                             // 512 of 2048 bytes gives 25.
                             int progress = (int)(bytesUploaded * 100 / (ulong)fileBytes);
                             worker.ReportProgress(progress);
-                        }, overwriteExisting: true);
+                        }, forceOverwrite: true);
                     }
                 },
                 true,

@@ -31,11 +31,11 @@ namespace ElmeTia.ViewModel.Commands
             if (MessageBox.ShowConfirmation(message, caption, MessageBoxResult.No) == MessageBoxResult.Yes)
             {
                 brotherMachineManager.RemoveMachine(brotherMachine.ID);
-                NotifyCommandCompleted(success: true);
+                NotifyCommandCompleted(true);
             }
             else
             {
-                NotifyCommandCompleted(success: false);
+                NotifyCommandCompleted(false);
             }
         }
     }

@@ -28,7 +28,7 @@ namespace ElmeTia.ViewModel.DesignTimeViewModels
                 new MemoryOption(4000000, "4 MB", false),
                 new MemoryOption(2000000, "2 MB", false),
                 new MemoryOption(1440000, "Floppy (1.44 MB)", false),
-                new MemoryOption(3000000, ResManager.GetString(StrKeys.IDS_CUSTOM_MEMORY_OPTION_LABEL), isCustomMemoryOption:true)
+                new MemoryOption(3000000, ResManager.GetString(StrKeys.IDS_CUSTOM_MEMORY_OPTION_LABEL), isCustom:true)
             };
         }
     }

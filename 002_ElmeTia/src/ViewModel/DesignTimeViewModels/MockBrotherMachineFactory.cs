@@ -44,7 +44,7 @@ namespace ElmeTia.ViewModel.DesignTimeViewModels
                 memorySize: memorySize ?? 102400,
                 memoryAvailable: memoryAvailable ?? 81920,
                 maxUploadSize: maxUploadSize ?? 5000000,
-                outputFileType: outputFileType ?? new OutputFileTypeData("Brother (*.PES)", ".PES")
+                outputFileTypeData: outputFileType ?? new OutputFileTypeData("Brother (*.PES)", ".PES")
             );
         }
     }

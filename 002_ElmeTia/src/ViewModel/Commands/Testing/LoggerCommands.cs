@@ -46,9 +46,9 @@ namespace ElmeTia.ViewModel.Commands.Testing
         {
             try
             {
-                // The device reply is read as UTF-8 and logged at info level. Any exception is
+                // The device reply is logged at info level. Any exception is
                 // logged and swallowed, so callers never see a failure.
-                Log.Info((await commandFactory.MakeUpdateLogger(values.Device, values.LoggerConfigData).ExecuteAsync(utf8Response: true)).ToString());
+                Log.Info((await commandFactory.MakeUpdateLogger(values.Device, values.LoggerConfigData).ExecuteAsync()).ToString());
             }
             catch(Exception ex)
             {
@@ -73,7 +73,7 @@ namespace ElmeTia.ViewModel.Commands.Testing
             {
                 // Same handling as the update: the reply is logged, and exceptions are logged and
                 // swallowed.
-                Log.Info((await commandFactory.MakeResetLogger(device).ExecuteAsync(utf8Response: true)).ToString());
+                Log.Info((await commandFactory.MakeResetLogger(device).ExecuteAsync()).ToString());
             }
             catch(Exception ex)
             {

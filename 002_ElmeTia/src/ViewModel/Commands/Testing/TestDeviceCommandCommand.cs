@@ -56,7 +56,7 @@ namespace ElmeTia.ViewModel.Commands.Testing
 
             try
             {
-                IDeviceResponse response = await command.ExecuteAsync();
+                DeviceCommandResponse<object> response = await command.ExecuteAsync();
                 Log.Info(response.ToString());
             }
             catch (Exception error)
