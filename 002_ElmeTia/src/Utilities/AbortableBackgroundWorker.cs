@@ -18,10 +18,9 @@ namespace ElmeTia.Utilities
             {
                 base.OnDoWork(e);
             }
-            catch (ThreadAbortException)
+            catch (ThreadInterruptedException)
             {
                 e.Cancel = true; //We must set Cancel property to true!
-                Thread.ResetAbort(); //Prevents ThreadAbortException propagation
             }
         }
 
@@ -32,7 +31,7 @@ namespace ElmeTia.Utilities
         {
             if (workerThread != null)
             {
-                workerThread.Abort();
+                workerThread.Interrupt(); // .NET has no Thread.Abort: the work stops where it next blocks
                 workerThread = null;
             }
 

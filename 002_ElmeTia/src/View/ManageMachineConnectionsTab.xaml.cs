@@ -29,6 +29,7 @@ namespace ElmeTia.View {
                     var item = container.Content as IMachineConnectionViewModel;
                     if (item != null) {
                         if (DataContext is IManageMachineConnectionsViewModel viewModel
+                            && (viewModel.SelectedConnection = item) != null // the edit command follows the selection
                             && viewModel.EditConnectionCommand.CanExecute(item)) {
                             viewModel.EditConnectionCommand.Execute(item);
                         }

@@ -10,6 +10,7 @@ namespace ElmeTia.ViewModel
         /// ObservableCollection lets bound lists update as connections are added or removed.
         /// </summary>
         ObservableCollection<IMachineConnectionViewModel> Connections { get; }
+        IMachineConnectionViewModel SelectedConnection { get; set; }
         ICommand EditConnectionCommand { get; }
 
         void HandleSwitchViewMode();

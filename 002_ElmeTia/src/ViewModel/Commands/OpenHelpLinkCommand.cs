@@ -13,9 +13,8 @@ namespace ElmeTia.ViewModel.Commands
 
         public OpenHelpLinkCommand()
         {
-            // With a URL string, Process.Start on .NET Framework hands the link to the shell's
-            // default handler.
-            execute = _ => Process.Start(helpUrl.ToString());
+            // UseShellExecute hands the link to the shell's default handler.
+            execute = _ => Process.Start(new ProcessStartInfo(helpUrl.ToString()) { UseShellExecute = true });
         }
     }
 }

@@ -8,7 +8,7 @@ namespace ElmeTia.ViewModel.Commands
         /// <summary>
         /// Disabled for a null Uri. Otherwise the shell opens the URL with its default handler.
         /// </summary>
-        public OpenLinkInBrowserCommand() : base((url) => Process.Start(url.ToString()), (url) => url != null)
+        public OpenLinkInBrowserCommand() : base((url) => Process.Start(new ProcessStartInfo(url.ToString()) { UseShellExecute = true }), (url) => url != null)
         {
         }
     }

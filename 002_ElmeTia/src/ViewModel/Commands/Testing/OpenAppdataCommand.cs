@@ -9,7 +9,7 @@ namespace ElmeTia.ViewModel.Commands.Testing
         /// Opens the application data folder in Windows Explorer.
         /// </summary>
         public OpenAppdataCommand()
-            : base(param => Process.Start(CommonApp.ApplicationDataFolder))
+            : base(param => Process.Start(new ProcessStartInfo(CommonApp.ApplicationDataFolder) { UseShellExecute = true }))
         {
         }
     }
