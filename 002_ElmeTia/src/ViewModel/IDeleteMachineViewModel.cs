@@ -2,7 +2,7 @@ using ElmeTia.ViewModel.Commands;
 
 namespace ElmeTia.ViewModel
 {
-    public interface IDeleteMachineViewModel : IViewModel
+    public interface IDeleteMachineViewModel : IViewModel, System.IDisposable
     {
         /// <summary>
         /// Exposes the concrete RemoveMachineCommand type rather than ICommand, unlike

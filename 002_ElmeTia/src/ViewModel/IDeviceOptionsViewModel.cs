@@ -7,7 +7,7 @@ namespace ElmeTia.ViewModel
     /// All members here are getters. The settable SelectedOutputFileType lives on
     /// OutputFileTypeListViewModel.
     /// </summary>
-    public interface IDeviceOptionsViewModel : IViewModel, INotifyPropertyChanged
+    public interface IDeviceOptionsViewModel : IViewModel, INotifyPropertyChanged, System.IDisposable
     {
         IDeviceViewModel DeviceVM { get; }
 

@@ -2,7 +2,7 @@ using ElmeTia.ViewModel.Commands;
 
 namespace ElmeTia.ViewModel
 {
-    public interface IDeviceSetupViewModel : IViewModel
+    public interface IDeviceSetupViewModel : IViewModel, System.IDisposable
     {
         /// <summary>
         /// InitialiseUnconfiguredDeviceCommand takes the setup context, and ConnectCommand takes
