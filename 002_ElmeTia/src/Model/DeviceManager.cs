@@ -170,8 +170,8 @@ namespace ElmeTia.Model {
 
 			try {
 				await WaitForSearchToCompleteAsync();
-				// The rebuild reads the database and passes those records to the network filter,
-				// so in-memory changes are written first.
+				// In-memory changes are written first, so the database matches the list the rebuild
+				// works on.
 				WriteDevicesToDB();
 				searchTask = UpdateDeviceListAsync();
 				await searchTask;
@@ -338,7 +338,7 @@ namespace ElmeTia.Model {
 			await ResetSerialDeviceListAsync();
 			IEnumerable<DiscoveredSsdpDevice> foundDevices = await networkFinder.FindDevicesAsync();
 			// Each device is initialized on its own task, and a failure only skips that device.
-			var initTasks = (await networkFinder.FilterCompatibleNetworkDevices(foundDevices, dbDevices)).Select((foundDevice) => Task.Run(async () => {
+			var initTasks = (await networkFinder.FilterCompatibleNetworkDevices(foundDevices, Devices.ToList())).Select((foundDevice) => Task.Run(async () => {
 				// Connect to the device.
 				try {
 					// Captured before InitializeAsync, because GetInfoAsync overwrites
@@ -358,7 +358,7 @@ namespace ElmeTia.Model {
 			// Mark any remaining devices as Disconnected
 			lock (devicesLock) {
 				foreach (var device in devices) {
-					if (device.NetworkStatus != MachineConnectionNetworkStatus.NoConnection) {
+					if (device.NetworkStatus == MachineConnectionNetworkStatus.Searching) {
 						device.NetworkStatus = MachineConnectionNetworkStatus.Disconnected;
 					}
 				}
@@ -413,7 +413,7 @@ namespace ElmeTia.Model {
         /// the other ports nor escapes the handler.
         /// </summary>
         private async void SerialDeviceChangeHandler(object sender, DevicePortChangedArgs e) {
-			if (e.EventType == PortChangedEventType.Detect) {
+			if (e.EventType == PortChangedEventType.Insertion) {
 				foreach (string portName in e.SerialPorts) {
 					try {
 						await InitSerialConnectionAsync(portName);

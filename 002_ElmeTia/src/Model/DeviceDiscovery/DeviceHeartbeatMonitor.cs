@@ -46,7 +46,16 @@ namespace ElmeTia.Model.DeviceDiscovery
         public void HandleDeviceConnectionFailed(string deviceID)
         {
             lock (deviceCacheLock)
-                deviceCache.RemoveAll(timer => timer.DeviceID == deviceID);
+                deviceCache.RemoveAll(timer =>
+                {
+                    // Stopped as well as dropped, as in SynchronizeCache, so it cannot report the
+                    // device lost later.
+                    if (timer.DeviceID != deviceID)
+                        return false;
+                    timer.Stop();
+                    timer.Dispose();
+                    return true;
+                });
         }
 
         public void HandleDeviceHeartbeat(object sender, DeviceAPI.DeviceEventData eventData)

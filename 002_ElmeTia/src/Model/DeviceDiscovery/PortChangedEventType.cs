@@ -3,7 +3,6 @@ namespace ElmeTia.Model.DeviceDiscovery
     public enum PortChangedEventType
     {
         Insertion,
-        Removal,
-        Detect
+        Removal
     }
 }

@@ -72,6 +72,9 @@ namespace ElmeTia.Model.SFTP
 			}
 			catch (HttpException ex) when (ex.StatusCode == HttpStatusCode.InternalServerError)
 			{
+				// The tolerated failure still counts, so the matching Dispose brings the count
+				// back to zero.
+				lock (deviceRefData.Lock) deviceRefData.RefCount++;
 			}
 		}
 
