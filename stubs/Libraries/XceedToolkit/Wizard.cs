@@ -73,7 +73,7 @@ namespace Xceed.Wpf.Toolkit
         public Wizard()
         {
             CommandBindings.Add(new CommandBinding(WizardCommands.Back, (s, e) => GoBack(), (s, e) => e.CanExecute = PreviousPageOf(CurrentPage) != null));
-            CommandBindings.Add(new CommandBinding(WizardCommands.Next, (s, e) => GoNext(), (s, e) => e.CanExecute = NextPageOf(CurrentPage) != null));
+            CommandBindings.Add(new CommandBinding(WizardCommands.Next, (s, e) => GoNext(), (s, e) => e.CanExecute = NextPageOf(CurrentPage) != null && CurrentPage.CanSelectNextPage));
             CommandBindings.Add(new CommandBinding(WizardCommands.Finish, (s, e) => DoFinish(), (s, e) => e.CanExecute = CurrentPage != null && NextPageOf(CurrentPage) == null));
             CommandBindings.Add(new CommandBinding(WizardCommands.Cancel, (s, e) => DoCancel(), (s, e) => e.CanExecute = true));
         }

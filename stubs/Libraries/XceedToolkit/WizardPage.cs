@@ -1,5 +1,5 @@
 // Stand-in for the Xceed.Wpf.Toolkit library, written from this program's calls.
-// Covers: WizardPage (Name, Title, Description, NextPage, PreviousPage, content).
+// Covers: WizardPage (Name, Title, Description, NextPage, PreviousPage, CanSelectNextPage, content).
 using System.Windows;
 using System.Windows.Controls;
 
@@ -22,6 +22,9 @@ namespace Xceed.Wpf.Toolkit
 
         public static readonly DependencyProperty PreviousPageProperty = DependencyProperty.Register(
             nameof(PreviousPage), typeof(WizardPage), typeof(WizardPage), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty CanSelectNextPageProperty = DependencyProperty.Register(
+            nameof(CanSelectNextPage), typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
 
         static WizardPage()
         {
@@ -47,6 +50,15 @@ namespace Xceed.Wpf.Toolkit
         {
             get => (WizardPage)GetValue(NextPageProperty);
             set => SetValue(NextPageProperty, value);
+        }
+
+        /// <summary>
+        /// Whether Next is enabled on this page (true by default).
+        /// </summary>
+        public bool CanSelectNextPage
+        {
+            get => (bool)GetValue(CanSelectNextPageProperty);
+            set => SetValue(CanSelectNextPageProperty, value);
         }
 
         /// <summary>
