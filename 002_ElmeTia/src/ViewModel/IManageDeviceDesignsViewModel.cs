@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Input;
 
 namespace ElmeTia.ViewModel
 {
@@ -12,5 +13,10 @@ namespace ElmeTia.ViewModel
         /// on that class.
         /// </summary>
         ManageDesignsDeviceViewModel Device { get; }
+
+        /// <summary>
+        /// Takes the TextBox whose text is selected when a rename starts.
+        /// </summary>
+        ICommand TextBoxFocusedCommand { get; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using ElmeTia.ViewModel.Commands;
 
 namespace ElmeTia.ViewModel
 {
@@ -28,5 +29,10 @@ namespace ElmeTia.ViewModel
         /// </summary>
         /// <returns>True on success, false otherwise.</returns>
         bool TryAbortTask();
+
+        /// <summary>
+        /// Run by the view when the window is closing: sets Cancel when the abort is refused.
+        /// </summary>
+        RelayCommand<CancelEventArgs> AbortCommand { get; }
     }
 }
