@@ -375,7 +375,7 @@ namespace ElmeTia.Model
         {
             var name = GetNameWithoutVirtual(sftpFile.FullName);
             // T and Z are not format specifiers here, so they appear as literal characters.
-            var lastWriteTime = sftpFile.Attributes.LastWriteTime.ToString("yyyyMMddTHH:mm:ssZ");
+            var lastWriteTime = sftpFile.Attributes.LastWriteTimeUtc.ToString("yyyyMMddTHH:mm:ssZ");
             var fileSize = sftpFile.Attributes.Size.ToString();
 
             return (name, lastWriteTime, fileSize);

@@ -29,10 +29,10 @@ namespace ElmeTia.Model.HTTPSServer
         protected override Task task => _task;
 
         /// <summary>
-        /// The task only counts as complete once the handler has returned, State is back at
-        /// PreparingTask, and every queued group has been handed out by a query.
+        /// The task only counts as complete once the handler has returned and every queued group
+        /// has been handed out by a query.
         /// </summary>
-        public override bool IsCompleted => (task.IsCompleted && State == TaskState.PreparingTask) && FileGroupsQueue.IsEmpty;
+        public override bool IsCompleted => task.IsCompleted && FileGroupsQueue.IsEmpty;
 
         public DeviceDownloadTask(string deviceID, IEnumerable<string> fileNames)
         {
