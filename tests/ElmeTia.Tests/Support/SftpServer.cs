@@ -6,7 +6,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
 using System.Threading;
 
 namespace ElmeTia.Tests.Support
@@ -51,23 +50,24 @@ namespace ElmeTia.Tests.Support
             Directory.Delete(folder, true);
         }
 
+        /// <summary>
+        /// Waits for this sshd's own log line, so a port 22 taken by another server is reported
+        /// rather than used.
+        /// </summary>
         private void WaitUntilListening()
         {
+            string log = Path.Combine(folder, "sshd.log");
             for (int attempt = 0; attempt < 100; attempt++)
             {
                 if (process.HasExited)
                 {
-                    throw new InvalidOperationException("sshd ended: " + File.ReadAllText(folder + "/sshd.log"));
+                    throw new InvalidOperationException("sshd ended: " + File.ReadAllText(log));
                 }
-                try
+                if (File.Exists(log) && File.ReadAllText(log).Contains("Server listening on 127.0.0.1 port 22"))
                 {
-                    using var client = new TcpClient("127.0.0.1", 22);
                     return;
                 }
-                catch (SocketException)
-                {
-                    Thread.Sleep(50);
-                }
+                Thread.Sleep(50);
             }
             throw new TimeoutException("sshd is not listening on 127.0.0.1:22");
         }
