@@ -23,15 +23,15 @@ namespace ElmeTia.Tests
         private const string Password = "device-secret";
 
         private readonly DeviceStandIn deviceStandIn = new DeviceStandIn("D1", new IxsaraDeviceProdDiff().DeviceBasicAuthUsername, Password);
-        private readonly SftpServer sftp;
+        private readonly KeyStorageDouble keys;
         private readonly WindsorContainer container;
         private readonly DeviceModel device;
+        private SftpServer sftp;
 
         public SftpTests()
         {
             var native = new NativeEngineStandIn();
-            var keys = new KeyStorageDouble(native);
-            sftp = new SftpServer(keys.SSHPublicKey);
+            keys = new KeyStorageDouble(native);
             container = HubContainer.Create(new TestSettings(), native, keys);
             device = new DeviceModel("D1")
             {
@@ -40,13 +40,17 @@ namespace ElmeTia.Tests
             };
         }
 
-        public Task InitializeAsync() => deviceStandIn.StartAsync();
+        public async Task InitializeAsync()
+        {
+            await deviceStandIn.StartAsync();
+            sftp = new SftpServer(keys.SSHPublicKey);
+        }
 
         public async Task DisposeAsync()
         {
             container.Dispose();
             await deviceStandIn.DisposeAsync();
-            sftp.Dispose();
+            sftp?.Dispose();
         }
 
         [Fact]

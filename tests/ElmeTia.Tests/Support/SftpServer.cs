@@ -37,14 +37,25 @@ namespace ElmeTia.Tests.Support
                 "KbdInteractiveAuthentication no\nPermitRootLogin prohibit-password\nAllowUsers root\n" +
                 $"Subsystem sftp internal-sftp\nChrootDirectory {Storage}\nForceCommand internal-sftp\n");
             process = Process.Start("/usr/sbin/sshd", new[] { "-D", "-f", folder + "/sshd_config", "-E", folder + "/sshd.log" });
-            WaitUntilListening();
+            try
+            {
+                WaitUntilListening();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public string PathOf(string remotePath) => Path.Combine(Storage, remotePath.TrimStart('/'));
 
         public void Dispose()
         {
-            process.Kill();
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
             process.WaitForExit();
             process.Dispose();
             Directory.Delete(folder, true);
