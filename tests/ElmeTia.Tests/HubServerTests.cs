@@ -44,7 +44,6 @@ namespace ElmeTia.Tests
         private readonly DesignQueueDouble queue = new DesignQueueDouble();
         private readonly string databasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
         private readonly DeviceModel device;
-        private readonly KeyStorageDouble keys;
         private SftpServer sftp;
         private readonly DatabaseContext databaseContext;
         private readonly WindsorContainer container;
@@ -52,7 +51,6 @@ namespace ElmeTia.Tests
 
         public HubServerTests()
         {
-            keys = new KeyStorageDouble(native);
             device = new DeviceModel("D1")
             {
                 Name = "Front hub",
@@ -68,7 +66,7 @@ namespace ElmeTia.Tests
             database.InsertOrUpdateHappyMachine(new HappyMachine("Back room", "11:22:33:44:55:66", MachineConnectionNetworkStatus.Disconnected, null,
                 12, 2, "HCS3", false, new OutputFileTypeData("Happy TAP", ".TAP")));
 
-            container = HubContainer.Create(settings, native, keys);
+            container = HubContainer.Create(settings, native);
             container.Register(
                 Component.For<IDatabase>().Instance(database),
                 // Doubles: DeviceManager and DesignQueue need WPF collection views; the Brother
@@ -90,7 +88,7 @@ namespace ElmeTia.Tests
         public async Task InitializeAsync()
         {
             await deviceStandIn.StartAsync();
-            sftp = new SftpServer(keys.SSHPublicKey);
+            sftp = new SftpServer(container.Resolve<IKeyStorage>().SSHPublicKey);
             container.Resolve<IDeviceDesignTransferer>();
             container.Resolve<IDevicePullRequestHandler>();
             container.Resolve<IHTTPServer>("HTTPSServer").Run();
@@ -100,7 +98,7 @@ namespace ElmeTia.Tests
 
             var handler = new HttpClientHandler
             {
-                ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => certificate.Thumbprint == keys.HubHTTPSCertificate.Thumbprint
+                ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => certificate.Thumbprint == container.Resolve<IKeyStorage>().HubHTTPSCertificate.Thumbprint
             };
             designSoftware = new HttpClient(handler) { BaseAddress = new Uri($"https://127.0.0.1:{settings.SecureServerPort}/") };
             designSoftware.DefaultRequestHeaders.Authorization = Credentials(native.ClientUserName);

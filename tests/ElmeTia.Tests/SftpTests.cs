@@ -1,11 +1,14 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System;
+using Castle.MicroKernel.Registration;
 using Castle.Windsor;
-using ElmeTia.Model;
+using ElmeTia.Model.Database;
 using ElmeTia.Model.Product;
 using ElmeTia.Model.SFTP;
+using ElmeTia.Model.Security;
+using ElmeTia.Model;
 using ElmeTia.Stubs.Hosts;
 using ElmeTia.Tests.Support;
 using Xunit;
@@ -23,7 +26,6 @@ namespace ElmeTia.Tests
         private const string Password = "device-secret";
 
         private readonly DeviceStandIn deviceStandIn = new DeviceStandIn("D1", new IxsaraDeviceProdDiff().DeviceBasicAuthUsername, Password);
-        private readonly KeyStorageDouble keys;
         private readonly WindsorContainer container;
         private readonly DeviceModel device;
         private SftpServer sftp;
@@ -31,8 +33,8 @@ namespace ElmeTia.Tests
         public SftpTests()
         {
             var native = new NativeEngineStandIn();
-            keys = new KeyStorageDouble(native);
-            container = HubContainer.Create(new TestSettings(), native, keys);
+            container = HubContainer.Create(new TestSettings(), native);
+            container.Register(Component.For<IDatabase>().ImplementedBy<NullDatabase>());
             device = new DeviceModel("D1")
             {
                 NetworkConnection = new DeviceNetworkConnection("127.0.0.1", Password, deviceStandIn.Certificate),
@@ -43,7 +45,7 @@ namespace ElmeTia.Tests
         public async Task InitializeAsync()
         {
             await deviceStandIn.StartAsync();
-            sftp = new SftpServer(keys.SSHPublicKey);
+            sftp = new SftpServer(container.Resolve<IKeyStorage>().SSHPublicKey);
         }
 
         public async Task DisposeAsync()
@@ -61,7 +63,8 @@ namespace ElmeTia.Tests
             using (var wrapper = new BackgroundSFTPManagerDestructionWrapper(container.Resolve<ISFTPManagerFactory>()))
             {
                 var manager = wrapper.CreateManager(device);
-                Assert.Equal("unmount", deviceStandIn.Requests.Last().Endpoint);
+                // Unmounted, then the status LED turns yellow.
+                Assert.Equal(new[] { "unmount", "leds" }, deviceStandIn.Requests.Select(request => request.Endpoint));
 
                 Assert.True(manager.CreateDirectory(device, "EMB/embf/"));
                 Assert.True(manager.UploadFile(device, new MemoryStream(new byte[] { 4, 5 }), "EMB/embf/rose.PES"));
@@ -76,7 +79,7 @@ namespace ElmeTia.Tests
                 Assert.True(manager.PathExists(device, "/EMB/embf/rose.PES"));
             }
 
-            Assert.Equal("remount", deviceStandIn.Requests.Last().Endpoint);
+            Assert.Equal("remount", deviceStandIn.Requests.Last(request => request.Endpoint != "leds").Endpoint);
             Assert.Equal(98, device.MemoryAvailable);
         }
 

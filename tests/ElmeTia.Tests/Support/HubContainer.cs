@@ -22,7 +22,7 @@ namespace ElmeTia.Tests.Support
     /// </summary>
     public static class HubContainer
     {
-        public static WindsorContainer Create(IApplicationSettingsProvider settings, INativeInteropInterface native, IKeyStorage keys)
+        public static WindsorContainer Create(IApplicationSettingsProvider settings, INativeInteropInterface native)
         {
             var container = new WindsorContainer();
             container.RegisterTypedFactories();
@@ -30,9 +30,8 @@ namespace ElmeTia.Tests.Support
                 Component.For<IApplicationSettingsProvider>().Instance(settings),
                 Component.For<INativeInteropInterface>().Instance(native),
                 Component.For<IDeviceProdDiff>().ImplementedBy<IxsaraDeviceProdDiff>(),
-                // Doubles until the program's KeyStorage and LEDManager are in the build.
-                Component.For<IKeyStorage>().Instance(keys),
-                Component.For<ILEDManager>().ImplementedBy<LEDManagerDouble>(),
+                Component.For<IKeyStorage>().ImplementedBy<KeyStorage>(),
+                Component.For<ILEDManager>().ImplementedBy<LEDManager>(),
                 Component.For<IHttpModuleFactory>().AsFactory(),
                 Component.For<IDeviceCommandFactory>().ImplementedBy<DeviceCommandFactory>(),
                 Component.For<IHTTPRequestAuthenticator>().ImplementedBy<BasicAuthHTTPRequestAuthenticator>()
