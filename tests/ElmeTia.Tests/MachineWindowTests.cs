@@ -57,6 +57,8 @@ namespace ElmeTia.Tests
         public MachineWindowTests()
         {
             HelpUrls.HelpResources = new HelpResources(new NativeEngineStandIn());
+            // As the start does: the view model keeps the commands it built and subscribed to.
+            WindsorUtils.DisablePropertyInjection(container);
             container.RegisterTypedFactories();
             container.Register(
                 Component.For<IViewFactory>().AsFactory(),
