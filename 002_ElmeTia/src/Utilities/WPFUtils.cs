@@ -242,8 +242,9 @@ namespace ElmeTia.Utilities
                 try
                 {
                     // MainModule and LoadFrom can throw for processes of another user or bitness;
-                    // the catch skips such processes and moves to the next.
-                    var assemblyGuid = GetAssemblyGuid(Assembly.LoadFrom(process.MainModule.FileName));
+                    // the catch skips such processes and moves to the next. On .NET the main module
+                    // is the native launcher; the assembly is the .dll beside it.
+                    var assemblyGuid = GetAssemblyGuid(Assembly.LoadFrom(Path.ChangeExtension(process.MainModule.FileName, ".dll")));
                     
                     // If this is the instance we are looking for bring it to front and return
                     if(appGuid != assemblyGuid) 
