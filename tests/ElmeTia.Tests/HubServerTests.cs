@@ -131,6 +131,14 @@ namespace ElmeTia.Tests
         }
 
         [Fact]
+        public async Task LegacyConnectionsListADeviceThatHasANetworkConnection()
+        {
+            var devices = XElement.Parse(await designSoftware.GetStringAsync("connections"));
+
+            Assert.Equal("Front hub", devices.Element("ECDevice").Element("Tag").Value);
+        }
+
+        [Fact]
         public async Task QueuePushQueuesTheDesignAndRefusesADuplicateName()
         {
             var response = await designSoftware.PostAsync("v4/queuePush", Form("rose.EMB", new byte[] { 1, 2, 3 }, ("dateModified", "2026-03-04T05:06:07Z")));

@@ -11,6 +11,8 @@ using ElmeTia.Model.Security;
 using ElmeTia.Model;
 using ElmeTia.Stubs.Hosts;
 using ElmeTia.Tests.Support;
+using ElmeTia.ViewModel;
+using ElmeTia.ViewModel.DesignTimeViewModels;
 using Xunit;
 
 namespace ElmeTia.Tests
@@ -81,6 +83,20 @@ namespace ElmeTia.Tests
 
             Assert.Equal("remount", deviceStandIn.Requests.Last(request => request.Endpoint != "leds").Endpoint);
             Assert.Equal(98, device.MemoryAvailable);
+        }
+
+        [Fact]
+        public void TheFileManagersListingOfASubfolderHoldsTheParentFolder()
+        {
+            Directory.CreateDirectory(sftp.PathOf("EMB"));
+            var files = new ManageDesignsDeviceViewModel(device, container.Resolve<ISFTPManagerFactory>(), new NullWaitCursorFactory());
+
+            files.InitConnection();
+            Assert.True(files.ChangeDirectory("EMB"));
+            files.UpdateDirectoryList();
+            files.Dispose();
+
+            Assert.Equal(new[] { ".." }, files.FileCollection.Select(file => file.Name));
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using ElmeTia.Model.Brother;
 using ElmeTia.Model.Happy;
 using ElmeTia.Model.Product;
 using ElmeTia.ViewModel;
+using ElmeTia.ViewModel.Commands;
 using ElmeTia.ViewModel.DesignTimeViewModels;
 using Xunit;
 
@@ -127,6 +128,20 @@ namespace ElmeTia.Tests
             Assert.False(configure.CanSubmit);
             configure.Network.UserName = "fitter";
             Assert.True(configure.CanSubmit);
+        }
+
+        [Fact]
+        public void ChoosingTheCustomNetworkLetsTheNetworkStepGoOn()
+        {
+            var context = new DeviceSetupContext(null);
+            var select = new SelectNetworkViewModel(context, null, null);
+            var changed = new List<string>();
+            select.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            new SelectNetworkCommand().Execute(new SelectNetworkValues(context, new CustomNetworkInformationViewModel()));
+
+            Assert.True(select.CanSubmit);
+            Assert.Contains(nameof(select.CanSubmit), changed);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ namespace ElmeTia.Model
 {
     /// <summary>
     /// Connection state of a device or machine. The design software receives it as an int.
+    /// A device's NotReady and Ready are the same states as Disconnected and Connected.
     /// </summary>
     public enum MachineConnectionNetworkStatus
     {
@@ -9,7 +10,7 @@ namespace ElmeTia.Model
         Searching,
         Disconnected,
         Connected,
-        NotReady,
-        Ready
+        NotReady = Disconnected,
+        Ready = Connected
     }
 }

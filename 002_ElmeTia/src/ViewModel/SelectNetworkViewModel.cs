@@ -111,6 +111,11 @@ namespace ElmeTia.ViewModel
 
         private void DeviceSetupContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // The custom network is set on the context directly, not through a listed network.
+            if (e.PropertyName == nameof(IDeviceSetupContext.SelectedNetwork))
+            {
+                RaisePropertyChangedEvent(nameof(CanSubmit));
+            }
             // A change to a null DeviceVM keeps the current list.
             if (e.PropertyName == nameof(IDeviceSetupContext.DeviceVM) && deviceSetupContext.DeviceVM != null)
             {

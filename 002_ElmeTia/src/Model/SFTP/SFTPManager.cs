@@ -144,7 +144,8 @@ namespace ElmeTia.Model.SFTP
         public List<ISftpFile> ListCurrentDirectory(DeviceModel target)
         {
             List<ISftpFile> files = null;
-            PerformSFTPOperation(target, client => files = List(client, client.WorkingDirectory));
+            // ".." stays: the file manager lists it to go up a folder.
+            PerformSFTPOperation(target, client => files = client.ListDirectory(client.WorkingDirectory).ToList());
             return files ?? new List<ISftpFile>();
         }
 
