@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using ElmeTia.View.Behaviours;
 using ElmeTia.ViewModel;
 
 namespace ElmeTia.View
@@ -51,7 +52,7 @@ namespace ElmeTia.View
 
         private void ShowProgress(object sender, ProgressChangedEventArgs e)
         {
-            Progress.Value = e.ProgressPercentage;
+            ProgressBarSmootherBehaviour.SetSmoothValue(Progress, e.ProgressPercentage);
         }
 
         private void WindowLoaded(object sender, RoutedEventArgs e)
