@@ -38,6 +38,7 @@ namespace ElmeTia.App
 
             if (WPFUtils.HubAlreadyRunningLocally())
             {
+                Utilities.MessageBox.ShowInfo(ResManager.GetString(StrKeys.IDS_HUB_RUNNING_LOCALLY));
                 WPFUtils.ShowRunningApp();
                 Shutdown();
                 return;
@@ -79,10 +80,25 @@ namespace ElmeTia.App
             // Their constructors subscribe the barcode-pull and design-software handlers.
             container.Resolve<IDevicePullRequestHandler>();
             container.Resolve<IDeviceDesignTransferer>();
+            var hubLocator = container.Resolve<IHubLocator>();
+            hubLocator.HubLocated += HubLocated;
+            hubLocator.BeginBackgroundSearch();
 
             mainWindow = container.Resolve<IMainWindow>();
             MainWindow = (Window)mainWindow;
             mainWindow.ShowWindow();
+        }
+
+        /// <summary>
+        /// Another hub answered on the network; this one says so and ends.
+        /// </summary>
+        private void HubLocated(object sender, EventArgs e)
+        {
+            Utilities.Dispatcher.TheDispatcher.Invoke(() =>
+            {
+                Utilities.MessageBox.ShowInfo(ResManager.GetString(StrKeys.IDS_HUB_RUNNING_ON_NETWORK));
+                Shutdown();
+            });
         }
 
         /// <summary>

@@ -139,6 +139,44 @@ namespace ElmeTia.Tests
         }
 
         [Fact]
+        public void AKeyedFileIsUnreadableWithoutItsKeyAndAnEmptyKeyKeepsItPlain()
+        {
+            Open().InsertDesign(new DesignFileItem("plain.pes", new byte[] { 1 }, DateTime.UtcNow));
+            var keyedPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+            using (var keyed = new DatabaseContext(keyedPath, new FixedKey("hub'key")))
+            {
+                new Database(keyed).InsertDesign(new DesignFileItem("rose.pes", new byte[] { 1, 2 }, DateTime.UtcNow));
+            }
+            SQLiteConnection.ClearAllPools();
+
+            try
+            {
+                Assert.StartsWith("SQLite format 3", File.ReadAllText(path));
+                Assert.DoesNotContain("SQLite format 3", File.ReadAllText(keyedPath));
+                Assert.Contains("not a database", Assert.ThrowsAny<Exception>(() => new DatabaseContext(keyedPath, new NullDatabaseSecurity())).Message);
+                using (var keyed = new DatabaseContext(keyedPath, new FixedKey("hub'key")))
+                {
+                    Assert.Equal(new byte[] { 1, 2 }, new Database(keyed).GetDesignItem("rose.pes").Contents);
+                }
+            }
+            finally
+            {
+                SQLiteConnection.ClearAllPools();
+                File.Delete(keyedPath);
+            }
+        }
+
+        /// <summary>A database key as the Windows protected setting would give it.</summary>
+        private class FixedKey : NullDatabaseSecurity, IDatabaseSecurity
+        {
+            private readonly string key;
+
+            public FixedKey(string key) => this.key = key;
+
+            string IDatabaseSecurity.RetrievePassword() => key;
+        }
+
+        [Fact]
         public void AFileAtTheFirstMigrationUpgradesWithoutLosingRows()
         {
             string firstMigrationScript;

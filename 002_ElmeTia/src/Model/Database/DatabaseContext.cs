@@ -8,6 +8,7 @@ using System;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace ElmeTia.Model.Database
 {
@@ -29,6 +30,16 @@ namespace ElmeTia.Model.Database
         public DbSet<BrotherMachine> BrotherMachines { get; set; }
         public DbSet<HappyMachine> HappyMachines { get; set; }
 
+
+        /// <summary>
+        /// System.Data.SQLite loads e_sqlite3, which ignores PRAGMA key; SQLite3 Multiple Ciphers
+        /// (sqlite3mc) is loaded in its place so the key encrypts the file.
+        /// </summary>
+        static DatabaseContext()
+        {
+            NativeLibrary.SetDllImportResolver(typeof(SQLiteConnection).Assembly, (name, assembly, searchPath) =>
+                name == "e_sqlite3" ? NativeLibrary.Load("sqlite3mc", assembly, searchPath) : IntPtr.Zero);
+        }
 
         public DatabaseContext(string filePath, IDatabaseSecurity dbSecurity)
         {
