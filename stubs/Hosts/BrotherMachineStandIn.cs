@@ -30,8 +30,6 @@ namespace ElmeTia.Stubs.Hosts
         {
             public string FileName;
             public byte[] Content;
-            /// <summary>The req_parameter part, as sent.</summary>
-            public string Parameters;
         }
 
         /// <summary>The only SNMP community the agent answers.</summary>
@@ -44,53 +42,41 @@ namespace ElmeTia.Stubs.Hosts
 
         private readonly WebApplication app;
         private readonly CancellationTokenSource stopping = new CancellationTokenSource();
+        private readonly int snmpPort;
         private UdpClient udp;
         private Task snmpLoop;
 
         public IPAddress Address { get; }
-        public int SnmpPort { get; }
-        public int HttpsPort { get; }
         public X509Certificate2 Certificate { get; } = Certificates.CreateSelfSigned("machine");
 
         /// <summary>Physical address (interface 1), hex octets separated by ':'.</summary>
         public string MACAddress { get; set; } = "02:00:00:54:00:01";
         /// <summary>Device description (device 1); "brother sewing" for a sewing machine.</summary>
         public string Description { get; set; } = "brother sewing";
-        /// <summary>The machine's IP as text, in the vendor variable.</summary>
-        public string IPAddressText { get; set; }
-        public string SysName { get; set; } = "machine";
-        /// <summary>sysLocation: the name the program shows.</summary>
-        public string DisplayName { get; set; } = "Machine stand-in";
 
-        /// <summary>GET /status: storage.free and storage.capacity in bytes.</summary>
+        /// <summary>GET /status: storage.free in bytes.</summary>
         public int StorageFree { get; set; } = 4000000;
-        public int StorageCapacity { get; set; } = 8000000;
         /// <summary>When set, every upload answers 413.</summary>
         public bool Full { get; set; }
 
         /// <summary>GET /info fields.</summary>
-        public string InfoName { get; set; } = "Machine";
-        public int OEM { get; set; } = (int)MachineOEM.Brother;
         public string Version { get; set; } = "1.00";
         /// <summary>Its first two digits are the model number.</summary>
         public string MachineID { get; set; } = "5412345678";
         public int Needles { get; set; } = 6;
-        public int PostSize { get; set; } = 2000000;
 
         public ConcurrentQueue<Upload> Uploads { get; } = new ConcurrentQueue<Upload>();
 
         public BrotherMachineStandIn(IPAddress address = null, int snmpPort = 161, int httpsPort = 443)
         {
             Address = address ?? IPAddress.Loopback;
-            SnmpPort = snmpPort;
-            HttpsPort = httpsPort;
-            IPAddressText = Address.ToString();
+            this.snmpPort = snmpPort;
 
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(options =>
             {
-                options.Listen(Address, HttpsPort, listen => listen.UseHttps(Certificate));
+                options.Listen(Address, httpsPort, listen => listen.UseHttps(Certificate));
             });
             app = builder.Build();
             app.Run(HandleAsync);
@@ -98,7 +84,7 @@ namespace ElmeTia.Stubs.Hosts
 
         public async Task StartAsync()
         {
-            udp = new UdpClient(new IPEndPoint(Address, SnmpPort));
+            udp = new UdpClient(new IPEndPoint(Address, snmpPort));
             snmpLoop = ServeSnmpAsync();
             await app.StartAsync();
         }
@@ -123,18 +109,18 @@ namespace ElmeTia.Stubs.Hosts
             {
                 await WriteJsonAsync(context, new JObject
                 {
-                    ["storage"] = new JObject { ["free"] = StorageFree, ["capacity"] = StorageCapacity }
+                    ["storage"] = new JObject { ["free"] = StorageFree, ["capacity"] = 8000000 }
                 });
             }
             else if (method == "GET" && path == "/info")
             {
                 await WriteJsonAsync(context, new JObject
                 {
-                    ["name"] = InfoName,
-                    ["oem"] = OEM,
+                    ["name"] = "Machine",
+                    ["oem"] = (int)MachineOEM.Brother,
                     ["version"] = Version,
                     ["machine-id"] = MachineID,
-                    ["features"] = new JObject { ["needles"] = Needles, ["postsize"] = PostSize }
+                    ["features"] = new JObject { ["needles"] = Needles, ["postsize"] = 2000000 }
                 });
             }
             else if (method == "POST" && path == "/sewing/sewing.cgi" && context.Request.HasFormContentType)
@@ -153,7 +139,7 @@ namespace ElmeTia.Stubs.Hosts
                 }
                 var content = new MemoryStream();
                 await file.CopyToAsync(content);
-                Uploads.Enqueue(new Upload { FileName = file.FileName, Content = content.ToArray(), Parameters = form["req_parameter"] });
+                Uploads.Enqueue(new Upload { FileName = file.FileName, Content = content.ToArray() });
             }
             else
             {
@@ -290,9 +276,10 @@ namespace ElmeTia.Stubs.Hosts
             {
                 [PhysAddressOID] = Ber.Encode(Ber.OctetString, mac),
                 [DeviceDescrOID] = Ber.EncodeText(Description),
-                [IPAddressOID] = Ber.EncodeText(IPAddressText),
-                [SysNameOID] = Ber.EncodeText(SysName),
-                [SysLocationOID] = Ber.EncodeText(DisplayName),
+                [IPAddressOID] = Ber.EncodeText(Address.ToString()),
+                [SysNameOID] = Ber.EncodeText("machine"),
+                // sysLocation: the name the program shows.
+                [SysLocationOID] = Ber.EncodeText("Machine stand-in"),
             };
         }
 

@@ -27,8 +27,6 @@ namespace ElmeTia.Stubs.Hosts
             /// <summary>The packet number and packet count each design frame carried.</summary>
             public List<(int Number, int Count)> Packets = new List<(int Number, int Count)>();
 
-            public int FrameCount => Payloads.Count;
-
             /// <summary>The payloads joined: the design file, then zeros up to a multiple of 3072.</summary>
             public byte[] Design => Payloads.SelectMany(payload => payload).ToArray();
         }

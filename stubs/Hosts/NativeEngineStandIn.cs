@@ -33,8 +33,6 @@ namespace ElmeTia.Stubs.Hosts
         public byte[] ClientUserName { get; set; } = Guid.NewGuid().ToByteArray();
         public byte[] ClientPassword { get; set; } = Encoding.UTF8.GetBytes("design-software-secret");
 
-        public List<string> ConvertedFiles { get; } = new List<string>();
-
         /// <summary>
         /// Files each conversion also writes beside its output, with the output's base name: the
         /// extension (for example ".HP1") and the bytes the test gives.
@@ -82,7 +80,6 @@ namespace ElmeTia.Stubs.Hosts
         public uint ConvertDesign(string inputFilePath, string outputFilePath, bool rotateDesign)
         {
             File.Copy(inputFilePath, outputFilePath, true);
-            ConvertedFiles.Add(outputFilePath);
             foreach (var companion in CompanionFiles)
             {
                 File.WriteAllBytes(Path.ChangeExtension(outputFilePath, companion.Key), companion.Value);

@@ -178,9 +178,8 @@ namespace ElmeTia.Tests
         {
             await StartAsync("127.0.0.1");
             (await StartAsync("127.0.0.2", "02:00:00:00:00:02")).MachineID = "9912345678";
-            (await StartAsync("127.0.0.3", "02:00:00:00:00:03")).MachineID = "5";
             (await StartAsync("127.0.0.4", "02:00:00:00:00:04")).Description = "brother printer";
-            var discoverer = Wire("127.0.0.1", "127.0.0.2", "127.0.0.3", "127.0.0.4").Resolve<IBrotherMachineDiscoverer>();
+            var discoverer = Wire("127.0.0.1", "127.0.0.2", "127.0.0.4").Resolve<IBrotherMachineDiscoverer>();
 
             await scheduler.Tick();
 

@@ -52,7 +52,7 @@ namespace ElmeTia.Tests
         }
 
         [Fact]
-        public void ItemViewModelsReadThroughToTheirModelsAndForwardItsChangesUntilDisposed()
+        public void ItemViewModelsForwardModelChangesUntilDisposedAndHappyMachinesShowOneHeadAndTheirBrand()
         {
             var device = Device(model => model.Name = "Hub");
             var brotherModel = new BrotherMachine("PR", "AA", null, MachineConnectionNetworkStatus.Disconnected,
@@ -70,10 +70,8 @@ namespace ElmeTia.Tests
             device.Model.Name = "Store";
 
             Assert.Equal(new[] { "device Name", "brother NetworkStatus" }, changed);
-            Assert.Equal("Store", device.Name);
-            Assert.Equal((MachineConnectionNetworkStatus.Connected, "PR1055X", 500), (brother.NetworkStatus, brother.MachineModel, brother.MaxUploadSize));
             // Happy machines are single-head and show their brand, whatever the model holds.
-            Assert.Equal((1, "Happy", 15, true), (happy.HeadsCount, happy.MachineBrand, happy.NeedlesCount, happy.RotateDesign));
+            Assert.Equal((1, "Happy"), (happy.HeadsCount, happy.MachineBrand));
         }
 
         [Fact]

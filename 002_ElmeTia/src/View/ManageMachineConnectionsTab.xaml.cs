@@ -28,10 +28,12 @@ namespace ElmeTia.View {
                     // access the item
                     var item = container.Content as IMachineConnectionViewModel;
                     if (item != null) {
-                        if (DataContext is IManageMachineConnectionsViewModel viewModel
-                            && (viewModel.SelectedConnection = item) != null // the edit command follows the selection
-                            && viewModel.EditConnectionCommand.CanExecute(item)) {
-                            viewModel.EditConnectionCommand.Execute(item);
+                        if (DataContext is IManageMachineConnectionsViewModel viewModel) {
+                            // the edit command follows the selection
+                            viewModel.SelectedConnection = item;
+                            if (viewModel.EditConnectionCommand.CanExecute(item)) {
+                                viewModel.EditConnectionCommand.Execute(item);
+                            }
                         }
                     }
                 }

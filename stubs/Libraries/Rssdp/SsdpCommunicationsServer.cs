@@ -16,18 +16,15 @@ namespace Rssdp.Infrastructure
     /// </summary>
     public sealed class SsdpMessage
     {
-        private SsdpMessage(string startLine, IDictionary<string, string> headers, IPEndPoint from)
+        private SsdpMessage(string startLine, IDictionary<string, string> headers)
         {
             StartLine = startLine;
             Headers = headers;
-            From = from;
         }
 
         public string StartLine { get; }
 
         public IDictionary<string, string> Headers { get; }
-
-        public IPEndPoint From { get; }
 
         /// <summary>
         /// True for "HTTP/1.1 200 OK", the answer to a search.
@@ -62,7 +59,7 @@ namespace Rssdp.Infrastructure
         /// <summary>
         /// Reads an HTTP-over-UDP message; null when the datagram is not one.
         /// </summary>
-        public static SsdpMessage Parse(byte[] data, int count, IPEndPoint from)
+        public static SsdpMessage Parse(byte[] data, int count)
         {
             var lines = Encoding.UTF8.GetString(data, 0, count).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             if (lines.Length == 0 || string.IsNullOrWhiteSpace(lines[0]))
@@ -81,7 +78,7 @@ namespace Rssdp.Infrastructure
                 // A repeated header keeps its first value.
                 headers.TryAdd(lines[i].Substring(0, colon).Trim(), lines[i].Substring(colon + 1).Trim());
             }
-            return new SsdpMessage(lines[0].Trim(), headers, from);
+            return new SsdpMessage(lines[0].Trim(), headers);
         }
     }
 
@@ -218,7 +215,7 @@ namespace Rssdp.Infrastructure
                     return;
                 }
 
-                var message = SsdpMessage.Parse(buffer, result.ReceivedBytes, (IPEndPoint)result.RemoteEndPoint);
+                var message = SsdpMessage.Parse(buffer, result.ReceivedBytes);
                 if (message != null)
                 {
                     MessageReceived?.Invoke(this, message);

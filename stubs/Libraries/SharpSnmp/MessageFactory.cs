@@ -106,7 +106,7 @@ namespace Lextm.SharpSnmpLib.Messaging
                 case SnmpType.GetRequestPdu:
                     return new GetRequestMessage(version, community, pdu);
                 case SnmpType.ResponsePdu:
-                    return new ResponseMessage(version, community, pdu);
+                    return new ResponseMessage(version, pdu);
                 case SnmpType.ReportPdu:
                     return new ReportMessage(version, pdu);
                 default:

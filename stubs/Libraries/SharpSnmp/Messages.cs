@@ -32,6 +32,7 @@ namespace Lextm.SharpSnmpLib.Messaging
     /// </summary>
     public sealed class GetRequestMessage : ISnmpMessage
     {
+        private readonly OctetString community;
         private readonly SnmpPdu pdu;
 
         public GetRequestMessage(int requestId, VersionCode version, OctetString community, IList<Variable> variables)
@@ -42,7 +43,7 @@ namespace Lextm.SharpSnmpLib.Messaging
             }
 
             Version = version;
-            Community = community ?? throw new ArgumentNullException(nameof(community));
+            this.community = community ?? throw new ArgumentNullException(nameof(community));
             pdu = new SnmpPdu(SnmpType.GetRequestPdu, requestId, 0, 0,
                 new List<Variable>(variables ?? throw new ArgumentNullException(nameof(variables))));
         }
@@ -50,16 +51,11 @@ namespace Lextm.SharpSnmpLib.Messaging
         internal GetRequestMessage(VersionCode version, OctetString community, SnmpPdu pdu)
         {
             Version = version;
-            Community = community;
+            this.community = community;
             this.pdu = pdu;
         }
 
         public VersionCode Version { get; }
-
-        /// <summary>
-        /// Null for a decoded v3 request.
-        /// </summary>
-        public OctetString Community { get; }
 
         public ISnmpPdu Pdu() => pdu;
 
@@ -70,7 +66,7 @@ namespace Lextm.SharpSnmpLib.Messaging
         {
             return Ber.EncodeConstructed(Ber.SequenceTag, new[]
             {
-                new Integer32((int)Version).ToBytes(), Community.ToBytes(), pdu.ToBytes()
+                new Integer32((int)Version).ToBytes(), community.ToBytes(), pdu.ToBytes()
             });
         }
     }
@@ -82,19 +78,13 @@ namespace Lextm.SharpSnmpLib.Messaging
     {
         private readonly SnmpPdu pdu;
 
-        internal ResponseMessage(VersionCode version, OctetString community, SnmpPdu pdu)
+        internal ResponseMessage(VersionCode version, SnmpPdu pdu)
         {
             Version = version;
-            Community = community;
             this.pdu = pdu;
         }
 
         public VersionCode Version { get; }
-
-        /// <summary>
-        /// Null for a v3 response.
-        /// </summary>
-        public OctetString Community { get; }
 
         public ErrorCode ErrorStatus => pdu.ErrorStatus.ToErrorCode();
 

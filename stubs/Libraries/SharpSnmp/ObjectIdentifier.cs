@@ -31,8 +31,6 @@ namespace Lextm.SharpSnmpLib
 
         public SnmpType TypeCode => SnmpType.ObjectIdentifier;
 
-        public uint[] ToNumerical() => (uint[])arcs.Clone();
-
         public byte[] ToBytes() => Ber.Encode(Ber.ObjectIdentifierTag, Ber.ObjectIdentifierContents(arcs));
 
         public override string ToString() => string.Join(".", arcs);

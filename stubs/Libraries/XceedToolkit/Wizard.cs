@@ -1,7 +1,7 @@
 // Stand-in for the Xceed.Wpf.Toolkit library, written from this program's calls.
-// Covers: Wizard (pages as items, CurrentPage, the Next, Previous, Finish and Cancel events with
-// CancelRoutedEventArgs), the commands its Back/Next/Finish/Cancel buttons use, and the XAML
-// namespace http://schemas.xceed.com/wpf/xaml/toolkit.
+// Covers: Wizard (pages as items, CurrentPage, the Next event with CancelRoutedEventArgs), the
+// commands its Back/Next/Finish/Cancel buttons use, and the XAML namespace
+// http://schemas.xceed.com/wpf/xaml/toolkit.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -31,10 +31,10 @@ namespace Xceed.Wpf.Toolkit
     /// <summary>
     /// Shows one <see cref="WizardPage"/> at a time with Back, Next, Finish and Cancel buttons
     /// (look in Themes/Generic.xaml). The pages are its items; the first becomes current. Next
-    /// goes to the current page's NextPage, or else to the following item; Back to its
-    /// PreviousPage, or else to the page Next came from. Each button raises its event first, and
-    /// a handler that sets Cancel stops it. Finish (enabled on a page with nowhere further to go)
-    /// and Cancel close the window holding the wizard unless told not to.
+    /// goes to the current page's NextPage, or else to the following item; Back to the page Next
+    /// came from. Next raises its event first, and a handler that sets Cancel stops it. Finish
+    /// (enabled on a page with nowhere further to go) and Cancel close the window holding the
+    /// wizard.
     /// </summary>
     public class Wizard : ItemsControl
     {
@@ -42,23 +42,8 @@ namespace Xceed.Wpf.Toolkit
             nameof(CurrentPage), typeof(WizardPage), typeof(Wizard),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnCurrentPageChanged, CoerceCurrentPage));
 
-        public static readonly DependencyProperty FinishButtonClosesWindowProperty = DependencyProperty.Register(
-            nameof(FinishButtonClosesWindow), typeof(bool), typeof(Wizard), new PropertyMetadata(true));
-
-        public static readonly DependencyProperty CancelButtonClosesWindowProperty = DependencyProperty.Register(
-            nameof(CancelButtonClosesWindow), typeof(bool), typeof(Wizard), new PropertyMetadata(true));
-
         public static readonly RoutedEvent NextEvent = EventManager.RegisterRoutedEvent(
             nameof(Next), RoutingStrategy.Bubble, typeof(CancelRoutedEventHandler), typeof(Wizard));
-
-        public static readonly RoutedEvent PreviousEvent = EventManager.RegisterRoutedEvent(
-            nameof(Previous), RoutingStrategy.Bubble, typeof(CancelRoutedEventHandler), typeof(Wizard));
-
-        public static readonly RoutedEvent FinishEvent = EventManager.RegisterRoutedEvent(
-            nameof(Finish), RoutingStrategy.Bubble, typeof(CancelRoutedEventHandler), typeof(Wizard));
-
-        public static readonly RoutedEvent CancelEvent = EventManager.RegisterRoutedEvent(
-            nameof(Cancel), RoutingStrategy.Bubble, typeof(CancelRoutedEventHandler), typeof(Wizard));
 
         /// <summary>
         /// Pages left by Next, most recent on top, for Back.
@@ -74,8 +59,8 @@ namespace Xceed.Wpf.Toolkit
         {
             CommandBindings.Add(new CommandBinding(WizardCommands.Back, (s, e) => GoBack(), (s, e) => e.CanExecute = PreviousPageOf(CurrentPage) != null));
             CommandBindings.Add(new CommandBinding(WizardCommands.Next, (s, e) => GoNext(), (s, e) => e.CanExecute = NextPageOf(CurrentPage) != null && CurrentPage.CanSelectNextPage));
-            CommandBindings.Add(new CommandBinding(WizardCommands.Finish, (s, e) => DoFinish(), (s, e) => e.CanExecute = CurrentPage != null && NextPageOf(CurrentPage) == null));
-            CommandBindings.Add(new CommandBinding(WizardCommands.Cancel, (s, e) => DoCancel(), (s, e) => e.CanExecute = true));
+            CommandBindings.Add(new CommandBinding(WizardCommands.Finish, (s, e) => CloseWindow(), (s, e) => e.CanExecute = CurrentPage != null && NextPageOf(CurrentPage) == null));
+            CommandBindings.Add(new CommandBinding(WizardCommands.Cancel, (s, e) => CloseWindow(), (s, e) => e.CanExecute = true));
         }
 
         public WizardPage CurrentPage
@@ -84,40 +69,10 @@ namespace Xceed.Wpf.Toolkit
             set => SetValue(CurrentPageProperty, value);
         }
 
-        public bool FinishButtonClosesWindow
-        {
-            get => (bool)GetValue(FinishButtonClosesWindowProperty);
-            set => SetValue(FinishButtonClosesWindowProperty, value);
-        }
-
-        public bool CancelButtonClosesWindow
-        {
-            get => (bool)GetValue(CancelButtonClosesWindowProperty);
-            set => SetValue(CancelButtonClosesWindowProperty, value);
-        }
-
         public event CancelRoutedEventHandler Next
         {
             add => AddHandler(NextEvent, value);
             remove => RemoveHandler(NextEvent, value);
-        }
-
-        public event CancelRoutedEventHandler Previous
-        {
-            add => AddHandler(PreviousEvent, value);
-            remove => RemoveHandler(PreviousEvent, value);
-        }
-
-        public event CancelRoutedEventHandler Finish
-        {
-            add => AddHandler(FinishEvent, value);
-            remove => RemoveHandler(FinishEvent, value);
-        }
-
-        public event CancelRoutedEventHandler Cancel
-        {
-            add => AddHandler(CancelEvent, value);
-            remove => RemoveHandler(CancelEvent, value);
         }
 
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
@@ -162,10 +117,6 @@ namespace Xceed.Wpf.Toolkit
             {
                 return null;
             }
-            if (page.PreviousPage != null)
-            {
-                return page.PreviousPage;
-            }
             if (history.Count > 0)
             {
                 return history.Peek();
@@ -197,7 +148,7 @@ namespace Xceed.Wpf.Toolkit
         private void GoBack()
         {
             var previous = PreviousPageOf(CurrentPage);
-            if (previous == null || !Raise(PreviousEvent))
+            if (previous == null)
             {
                 return;
             }
@@ -208,20 +159,9 @@ namespace Xceed.Wpf.Toolkit
             SetCurrentValue(CurrentPageProperty, previous);
         }
 
-        private void DoFinish()
+        private void CloseWindow()
         {
-            if (Raise(FinishEvent) && FinishButtonClosesWindow)
-            {
-                Window.GetWindow(this)?.Close();
-            }
-        }
-
-        private void DoCancel()
-        {
-            if (Raise(CancelEvent) && CancelButtonClosesWindow)
-            {
-                Window.GetWindow(this)?.Close();
-            }
+            Window.GetWindow(this)?.Close();
         }
     }
 }

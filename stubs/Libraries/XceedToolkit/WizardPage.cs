@@ -1,5 +1,5 @@
 // Stand-in for the Xceed.Wpf.Toolkit library, written from this program's calls.
-// Covers: WizardPage (Name, Title, Description, NextPage, PreviousPage, CanSelectNextPage, content).
+// Covers: WizardPage (Name, Title, Description, NextPage, CanSelectNextPage, content).
 using System.Windows;
 using System.Windows.Controls;
 
@@ -19,9 +19,6 @@ namespace Xceed.Wpf.Toolkit
 
         public static readonly DependencyProperty NextPageProperty = DependencyProperty.Register(
             nameof(NextPage), typeof(WizardPage), typeof(WizardPage), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty PreviousPageProperty = DependencyProperty.Register(
-            nameof(PreviousPage), typeof(WizardPage), typeof(WizardPage), new PropertyMetadata(null));
 
         public static readonly DependencyProperty CanSelectNextPageProperty = DependencyProperty.Register(
             nameof(CanSelectNextPage), typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
@@ -59,15 +56,6 @@ namespace Xceed.Wpf.Toolkit
         {
             get => (bool)GetValue(CanSelectNextPageProperty);
             set => SetValue(CanSelectNextPageProperty, value);
-        }
-
-        /// <summary>
-        /// The page Back goes to. Null (the default) means the page the wizard came from.
-        /// </summary>
-        public WizardPage PreviousPage
-        {
-            get => (WizardPage)GetValue(PreviousPageProperty);
-            set => SetValue(PreviousPageProperty, value);
         }
     }
 }

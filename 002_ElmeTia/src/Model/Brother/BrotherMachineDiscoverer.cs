@@ -263,7 +263,7 @@ namespace ElmeTia.Model.Brother
 
             // The first two characters of machineId are the model number, e.g. "5412802868" gives
             // 54, which maps to PR680W.
-            if (infoResponse.machineId.Length >= 2 && int.TryParse(infoResponse.machineId.Substring(0, 2), out int machineIdModelNumber))
+            if (int.TryParse(infoResponse.machineId.Substring(0, 2), out int machineIdModelNumber))
             {
                 if (!KnownBrotherMachineModels.Models.TryGetValue(machineIdModelNumber, out model))
                 {

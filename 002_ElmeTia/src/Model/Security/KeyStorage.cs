@@ -138,7 +138,16 @@ namespace ElmeTia.Model.Security
                 blob.Write(data);
             }
             // An integer whose top bit is set gets a leading zero, so it stays positive.
-            byte[] PositiveInteger(byte[] value) => (value[0] & 0x80) != 0 ? [0, .. value] : value;
+            byte[] PositiveInteger(byte[] value)
+            {
+                if ((value[0] & 0x80) == 0)
+                {
+                    return value;
+                }
+                var padded = new byte[value.Length + 1];
+                value.CopyTo(padded, 1);
+                return padded;
+            }
 
             Write(Encoding.ASCII.GetBytes("ssh-rsa"));
             Write(PositiveInteger(parameters.Exponent));
