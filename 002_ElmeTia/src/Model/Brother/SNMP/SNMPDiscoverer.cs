@@ -157,8 +157,8 @@ namespace ElmeTia.Model.Brother.SNMP
         {
             while (true)
             {
-                // Exchanging with the current value is an atomic read.
-                if (Interlocked.Exchange(ref active, active) == INACTIVE)
+                // Compare-exchanging INACTIVE with INACTIVE never changes the value, so it is an atomic read.
+                if (Interlocked.CompareExchange(ref active, INACTIVE, INACTIVE) == INACTIVE)
                 {
                     return;
                 }
