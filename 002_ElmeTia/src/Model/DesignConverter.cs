@@ -143,7 +143,9 @@ public class DesignConverter : IDesignConverter
     {
         // Random temporary name with the design's extension, e.g. for design rose.wbu a name like
         // tmp3F2.tmp becomes tmp3F2.wbu.
-        return Path.ChangeExtension(Path.GetTempFileName(), Path.GetExtension(designName));
+        var tempFileName = Path.GetTempFileName();
+        File.Delete(tempFileName);
+        return Path.ChangeExtension(tempFileName, Path.GetExtension(designName));
     }
 
     /// <summary>
