@@ -171,6 +171,10 @@ namespace ElmeTia.Tests
             standIn.Fail("configuration/storage", 500);
             Assert.Equal(8, Commands.MakeGetStorage(device).Execute<WrappedStorageConfigData>().Body.storage.size);
             Assert.Equal(3, standIn.Requests.Count);
+
+            // A device that refuses the connection times the request out.
+            device.NetworkConnection = new DeviceNetworkConnection("127.0.0.2", standIn.Password, device.NetworkConnection.HTTPSCertificate);
+            Assert.Equal(HttpStatusCode.RequestTimeout, Assert.Throws<HttpException>(() => Commands.MakeGetStorage(device).Execute()).StatusCode);
         }
 
         [Fact]

@@ -95,7 +95,7 @@ namespace ElmeTia.Model.DeviceAPI
             {
                 throw new HttpException(HttpStatusCode.RequestTimeout, "Device request timed out.");
             }
-            catch (Exception ex) when ((ex is AggregateException && ex.InnermostException() is TaskCanceledException) ||
+            catch (Exception ex) when ((ex is AggregateException && (ex.InnermostException() is TaskCanceledException || ex.InnermostException() is System.Net.Sockets.SocketException)) ||
                (ex is HttpRequestException && ex.InnermostException() is System.Net.Sockets.SocketException))
             {
                 throw new HttpException(HttpStatusCode.RequestTimeout, "Device request timed out.", ex.InnermostException());
