@@ -307,7 +307,11 @@ namespace ElmeTia.Tests
                     request.Append((char)b);
                 }
                 byte[] reply = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { result = 200, body = standIn.Get("info") }) + "\n");
-                device.Write(reply);
+                // The reply arrives in two parts, as a serial link may deliver it.
+                device.Write(reply, 0, 10);
+                device.Flush();
+                await Task.Delay(300);
+                device.Write(reply, 10, reply.Length - 10);
                 device.Flush();
 
                 Assert.Equal(DeviceID, (await info).deviceId);

@@ -1,5 +1,6 @@
 using ElmeTia.Utilities;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
 using System.IO.Ports;
@@ -33,7 +34,7 @@ namespace ElmeTia.Model.DeviceAPI
         }
 
         /// <summary>
-        /// Maximum wait for the first reply data after writing.
+        /// Maximum wait for the complete reply after writing.
         /// </summary>
         private const int PortReadTimeoutMs = 10000;
 
@@ -93,6 +94,10 @@ namespace ElmeTia.Model.DeviceAPI
                     EncryptRequest();
 
                     byte[] bytes = Encoding.UTF8.GetBytes(this.ToJSONString());
+                    lock (responseLock)
+                    {
+                        response = String.Empty;
+                    }
                     port.Write(bytes, 0, bytes.Length);
 
                     // The wait happens inside the using blocks so the DataReceived handler is
@@ -119,12 +124,12 @@ namespace ElmeTia.Model.DeviceAPI
 
         private void Port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            // Each event replaces response with whatever bytes are buffered at that moment, then
+            // Each event appends whatever bytes are buffered at that moment to response, then
             // Pulse wakes WaitForResponse.
             DeviceSerialPort port = sender as DeviceSerialPort;
             lock (responseLock)
             {
-                response = port.ReadExisting();
+                response += port.ReadExisting();
                 Monitor.Pulse(responseLock);
             }
         }
@@ -134,11 +139,33 @@ namespace ElmeTia.Model.DeviceAPI
             lock (responseLock)
             {
                 // Wait releases responseLock while blocked, which lets the handler enter. It
-                // returns false if no Pulse arrives within 10 s.
-                if (!Monitor.Wait(responseLock, PortReadTimeoutMs))
+                // returns false if no Pulse arrives within the remaining time of the 10 s.
+                DateTime deadline = DateTime.UtcNow.AddMilliseconds(PortReadTimeoutMs);
+                while (!IsCompleteResponse(response))
                 {
-                    throw new TimeoutException("Reading response from serial port timed out.");
+                    int remaining = (int)(deadline - DateTime.UtcNow).TotalMilliseconds;
+                    if (remaining <= 0 || !Monitor.Wait(responseLock, remaining))
+                    {
+                        throw new TimeoutException("Reading response from serial port timed out.");
+                    }
                 }
+            }
+        }
+
+        private static bool IsCompleteResponse(string text)
+        {
+            if (String.IsNullOrWhiteSpace(text))
+            {
+                return false;
+            }
+            try
+            {
+                JToken.Parse(text);
+                return true;
+            }
+            catch (JsonReaderException)
+            {
+                return false;
             }
         }
 
