@@ -330,7 +330,15 @@ namespace ElmeTia.Model.DeviceDiscovery
                 // search is started through the relay command.
                 if (this.IsSearching)
                     await this.WaitForSearchToCompleteAsync();
-                this.ResetLocators(e.AdapterIPs);
+                await this.searchLock.WaitAsync();
+                try
+                {
+                    this.ResetLocators(e.AdapterIPs);
+                }
+                finally
+                {
+                    this.searchLock.Release();
+                }
                 await this.relayCommandManager.RunCommandAsync<DeviceSearchCommand>();
             }
             catch (Exception ex)
