@@ -123,7 +123,7 @@ namespace ElmeTia.Model.DeviceDiscovery
                     ConnectedDevicePorts = connectedPorts;
 
                     if (addedPorts.Count > 0)
-                        DevicePortChanged(null, new DevicePortChangedArgs(eventType, addedPorts));
+                        DevicePortChanged?.Invoke(null, new DevicePortChangedArgs(eventType, addedPorts));
                 }
                 else if (eventType == PortChangedEventType.Removal)
                 {
@@ -134,7 +134,7 @@ namespace ElmeTia.Model.DeviceDiscovery
                     ConnectedDevicePorts = connectedPorts;
 
                     if (removedPorts.Count > 0)
-                        DevicePortChanged(null, new DevicePortChangedArgs(eventType, removedPorts));
+                        DevicePortChanged?.Invoke(null, new DevicePortChangedArgs(eventType, removedPorts));
                 }
             }
         }
