@@ -360,14 +360,24 @@ namespace ElmeTia.Model.DeviceAPI
 
             // The finally block releases the command even if the call throws.
             // The caller can catch the original exception.
+            // A returned task releases the command once that task has completed.
+            bool releaseOnTaskCompletion = false;
             try
             {
                 invocation.Proceed();
+                if (invocation.ReturnValue is System.Threading.Tasks.Task task)
+                {
+                    releaseOnTaskCompletion = true;
+                    task.ContinueWith(_ => this.typedFactory.Destroy(invocation.Proxy as IDeviceCommand));
+                }
             }
             finally
             {
                 // A proxy that is not an IDeviceCommand is passed to Destroy as null.
-                this.typedFactory.Destroy(invocation.Proxy as IDeviceCommand);
+                if (!releaseOnTaskCompletion)
+                {
+                    this.typedFactory.Destroy(invocation.Proxy as IDeviceCommand);
+                }
             }
         }
     }
