@@ -32,6 +32,9 @@ namespace ElmeTia.Tests
             using var otherServer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             using var designSoftware = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             await SendAsync(otherServer, socket, "another server");
+            // A request naming a port outside the valid range gets no reply and leaves the loop
+            // listening.
+            await SendAsync(otherServer, socket, native.GetEmbroideryHubServerName(), 70000);
             await SendAsync(designSoftware, socket, native.GetEmbroideryHubServerName());
 
             var reply = JObject.Parse(Encoding.UTF8.GetString((await designSoftware.ReceiveAsync().WaitAsync(TimeSpan.FromSeconds(5))).Buffer));
@@ -41,12 +44,12 @@ namespace ElmeTia.Tests
             Assert.Equal(0, otherServer.Available);
         }
 
-        private static Task SendAsync(UdpClient client, UdpClient hub, string serverName)
+        private static Task SendAsync(UdpClient client, UdpClient hub, string serverName, int? port = null)
         {
             var request = JsonConvert.SerializeObject(new
             {
                 version = 2,
-                port = ((IPEndPoint)client.Client.LocalEndPoint).Port,
+                port = port ?? ((IPEndPoint)client.Client.LocalEndPoint).Port,
                 serverName,
                 instanceID = Guid.NewGuid().ToString()
             });

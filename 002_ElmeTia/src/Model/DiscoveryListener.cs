@@ -100,7 +100,14 @@ namespace ElmeTia.Model
 
                     if (ShouldRespond(discoveryRequest))
                     {
-                        Respond(remoteIpEndPoint.Address, discoveryRequest);
+                        try
+                        {
+                            Respond(remoteIpEndPoint.Address, discoveryRequest);
+                        }
+                        catch (Exception e)
+                        {
+                            Log.Exception(e);
+                        }
                     }
                 }
             }
@@ -233,6 +240,10 @@ namespace ElmeTia.Model
                     Log.Exception(e);
                     
                     MessageBox.ShowError(DraneZa.ResManager.GetString(DraneZa.StrKeys.IDS_INVALID_DISCOVERY_PORT));
+                }
+                catch (SocketException e)
+                {
+                    Log.Exception(e);
                 }
             }
 
