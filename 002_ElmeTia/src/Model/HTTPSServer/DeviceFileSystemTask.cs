@@ -41,11 +41,13 @@ namespace ElmeTia.Model.HTTPSServer
 
         protected override string QueryContent()
         {
+            List<FileAttributes> snapshot;
+            lock (deviceContent) { snapshot = deviceContent.ToList(); }
             //construct XML query with TFV file name results
             return new XDocument(
                         new XElement("Root",
                             new XElement("TaskState", (int)State),
-                            new XElement("DeviceFiles", deviceContent.Where(fileAttribute => filterExtensions(fileAttribute.name)).Select(fileAttribute =>
+                            new XElement("DeviceFiles", snapshot.Where(fileAttribute => filterExtensions(fileAttribute.name)).Select(fileAttribute =>
                                 new XElement("File",
                                     new XElement("Name", fileAttribute.name),
                                     new XElement("DateModified", fileAttribute.dateModified),
@@ -56,7 +58,7 @@ namespace ElmeTia.Model.HTTPSServer
         //SFTP calls us back with device content. This content will then return to Desky
         private void AddDeviceContent(string name, string dateMod, string size)
         {
-            deviceContent.Add(new FileAttributes(name, dateMod, size));
+            lock (deviceContent) { deviceContent.Add(new FileAttributes(name, dateMod, size)); }
         }
 
         private bool filterExtensions(string fileName)
