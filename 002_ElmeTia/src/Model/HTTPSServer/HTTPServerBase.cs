@@ -25,6 +25,8 @@ namespace ElmeTia.Model.HTTPSServer {
 
     private Task listenTask;
 
+    private bool disposed;
+
     public abstract void Run();
 
     public HTTPServerBase() {
@@ -46,7 +48,8 @@ namespace ElmeTia.Model.HTTPSServer {
 
 
     protected virtual void Dispose(bool disposing) {
-      if(disposing) {
+      if(disposing && !this.disposed) {
+        this.disposed = true;
         // Cancel must come before Wait, or Wait would block until the listener ended by itself.
         this.cts?.Cancel();
         this.listenTask?.Wait();
