@@ -229,6 +229,20 @@ namespace ElmeTia.Tests
         }
 
         [Fact]
+        public async Task AMachineBusyRightAfterTakingTheDesignEndsThePushSucceeded()
+        {
+            var standIn = await ConnectKnownMachineAsync();
+            engine.CompanionFiles[".HP1"] = Bytes(500, 2);
+            _ = Task.Run(() =>
+            {
+                WaitUntil(() => standIn.Uploads.Any(upload => upload.Payloads.Any()));
+                standIn.Busy = true;
+            });
+
+            Assert.Equal(TaskState.Succeeded, Push(Bytes(100, 1)).State);
+        }
+
+        [Fact]
         public async Task ADesignWithoutItsHeaderEndsThePushServerError()
         {
             var standIn = await ConnectKnownMachineAsync();

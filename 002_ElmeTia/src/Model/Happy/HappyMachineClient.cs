@@ -332,7 +332,7 @@ namespace ElmeTia.Model.Happy
                         CheckMachineAvailable(stream);
                         break;
                     }
-                    catch (HappyMachineException ex) when (ex.Error == HappyMachineError.CommunicationFailed)
+                    catch (HappyMachineException ex) when (ex.Error == HappyMachineError.CommunicationFailed || ex.Error == HappyMachineError.Busy)
                     {
                         continue;
                     }
