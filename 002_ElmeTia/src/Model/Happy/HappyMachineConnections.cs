@@ -154,7 +154,7 @@ namespace ElmeTia.Model.Happy
             // Every discovered machine is announced, whether or not its connection is kept.
             ConnectionInitiated?.Invoke(this, machine);
 
-            if (holdMachineConnections || machinesToHoldConnectionIDs.Contains(machine.MACAddress))
+            if (holdMachineConnections || (machinesToHoldConnectionIDs?.Contains(machine.MACAddress) ?? false))
             {
                 // A reconnect from the same MAC replaces the previous client and closes it.
                 machineTcpClientRegistry.AddOrUpdate(machine.MACAddress,
@@ -214,11 +214,11 @@ namespace ElmeTia.Model.Happy
                         // interleaves with an upload exchange.
                         using (await machineLockRegistry.AcquireMachineLockAsync(machineClient.Key))
                         {
-                            var stream = machineClient.Value.GetStream();
                             var buffer = new byte[HappyMachineConstants.READ_BUFFER_SIZE];
 
                             try
                             {
+                                var stream = machineClient.Value.GetStream();
                                 // Stale bytes are drained first so that the read below sees the
                                 // reply to this probe.
                                 while (stream.DataAvailable)
@@ -243,6 +243,15 @@ namespace ElmeTia.Model.Happy
                             {
                                 Log.Debug($"Maintenance: Machine {machineClient.Key} went offline. Removing...)");
                                 RemoveClient(machineClient.Key);
+                                continue;
+                            }
+                            catch (InvalidOperationException)
+                            {
+                                // The client was closed; drop it only if it is still the registered one.
+                                if (machineTcpClientRegistry.TryGetValue(machineClient.Key, out var currentClient) && currentClient == machineClient.Value)
+                                {
+                                    RemoveClient(machineClient.Key);
+                                }
                                 continue;
                             }
                         }
