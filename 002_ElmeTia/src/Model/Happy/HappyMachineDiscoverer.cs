@@ -3,6 +3,7 @@ using ElmeTia.Utilities;
 using ElmeTia.ViewModel;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
@@ -201,8 +202,23 @@ namespace ElmeTia.Model.Happy
                             Log.Exception(ex, "");
                         }
 
+                        // Only this client is removed; a newer client registered for the same
+                        // machine stays, together with its online entry.
+                        if (!machineClientRegistry.TryRemove(new KeyValuePair<string, IHappyMachineClient>(machineID, client)))
+                        {
+                            return;
+                        }
+
                         Log.Debug($"Upload failure: Machine {machineID} went offline. Removing...)");
-                        RemoveClient(machineID);
+                        try
+                        {
+                            CleanupClient(client);
+                            Log.Debug($"Removed client for {machineID}");
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Exception(ex, "Error closing  client.");
+                        }
 
                         lock (onlineMachinesLock)
                         {
