@@ -63,6 +63,11 @@ namespace ElmeTia.Model.Happy
                 {
                     tcpClient = listener.AcceptTcpClient();
                 }
+                catch (InvalidOperationException e)
+                {
+                    Log.Exception(e, "Listener is no longer listening.");
+                    return;
+                }
                 catch (Exception e)
                 {
                     Log.Exception(e, "Could not accept TcpClient from listener.");
