@@ -79,6 +79,11 @@ namespace ElmeTia.Model.Happy
                 {
                     client = listener.AcceptTcpClient();
                 }
+                catch (InvalidOperationException ex)
+                {
+                    Log.Exception(ex, "Listener is no longer listening.");
+                    return;
+                }
                 catch (Exception ex)
                 {
                     Log.Exception(ex, "Could not accept TcpClient from listener.");
@@ -119,9 +124,10 @@ namespace ElmeTia.Model.Happy
                 throw new InvalidOperationException("Could not get machine details.");
             }
 
+            var discardBuffer = new byte[buffer.Length];
             while (stream.DataAvailable)
             {
-                bytesRead = stream.Read(buffer, 0, buffer.Length);
+                bytesRead = stream.Read(discardBuffer, 0, discardBuffer.Length);
             }
 
             // Fields are read at fixed offsets: the type byte at 32, byte 31, and a 17-byte ASCII
