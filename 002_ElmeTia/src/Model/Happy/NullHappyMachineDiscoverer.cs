@@ -19,11 +19,11 @@ namespace ElmeTia.Model.Happy
         }
 
         /// <summary>
-        /// Returns null itself, not a task that yields null.
+        /// Returns a completed task that yields null.
         /// </summary>
         public Task<IHappyMachineClient> GetClientAsync(string machineID)
         {
-            return null;
+            return Task.FromResult<IHappyMachineClient>(null);
         }
 
         public void HoldAllMachines(bool hold)
