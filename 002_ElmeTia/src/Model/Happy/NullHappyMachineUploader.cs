@@ -6,11 +6,11 @@ namespace ElmeTia.Model.Happy
     class NullHappyMachineUploader : IHappyMachineUploader
     {
         /// <summary>
-        /// Returns null, not a completed Task.
+        /// Returns a completed Task.
         /// </summary>
         public Task UploadFile(string designFilePath, string headerFilePath, string machineID)
         {
-            return null;
+            return Task.FromResult(0);
         }
     }
 }
