@@ -68,6 +68,10 @@ namespace ElmeTia.Utilities
             {
                 return hexString;
             }
+            catch (ArgumentException)
+            {
+                return hexString;
+            }
         }
 
         /// <summary>
