@@ -81,7 +81,7 @@ namespace ElmeTia.Utilities
             // Walks up the visual tree, starting with the object itself, until a Window is
             // reached.
             var parent = depObj;
-            while (!(parent is Window))
+            while (parent != null && !(parent is Window))
                 parent = VisualTreeHelper.GetParent(parent);
 
             return parent as Window;
@@ -207,7 +207,7 @@ namespace ElmeTia.Utilities
             try
             {
                 // Try and get the ownership of the global application mutex
-                if (!appMutex.WaitOne(0, false))
+                if (appMutex != null && !appMutex.WaitOne(0, false))
                     // We didn't get the mutex, another process is already running
                     return true;
             }
