@@ -41,7 +41,7 @@ namespace ElmeTia.ViewModel.Commands
                 {
                     var worker = sender as AbortableBackgroundWorker;
                     // FileMode.Open throws if the file was removed after CanExecute returned true.
-                    using (var fileStream = new FileStream(values.LocalPath, FileMode.Open))
+                    using (var fileStream = new FileStream(values.LocalPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         // The remote name is the local file name without its directory. A remote
                         // file of the same name is overwritten.
