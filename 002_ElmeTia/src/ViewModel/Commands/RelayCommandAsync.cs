@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using ElmeTia.Logging;
 using ElmeTia.Utilities;
 
 namespace ElmeTia.ViewModel.Commands
@@ -49,8 +50,8 @@ namespace ElmeTia.ViewModel.Commands
         public override void Execute(object parameter)
         {
             // ICommand.Execute is synchronous, so the work is queued to the thread pool. This
-            // method returns at once and the task is not awaited.
-            Task.Run(async () => await ExecuteAsync(parameter));
+            // method returns at once; no caller awaits the task, so its failure is logged.
+            Task.Run(async () => await ExecuteAsync(parameter)).ContinueWith(task => Log.Exception(task.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public virtual async Task ExecuteAsync(object parameter)
