@@ -51,7 +51,7 @@ namespace ElmeTia.ViewModel.Commands.Testing
                 IModalProgressView progressWindow = viewFactory.CreateModalProgressView(
                     ResManager.GetString(StrKeys.IDS_UPLOADING_DEVICE_DESCRIPTION),
                     ResManager.GetString(StrKeys.IDS_UPLOADING),
-                    async (object sender, DoWorkEventArgs e) =>
+                    (object sender, DoWorkEventArgs e) =>
                     {
                         try
                         {
@@ -69,7 +69,7 @@ namespace ElmeTia.ViewModel.Commands.Testing
                                     return;
                                 }
                             }
-                            await brotherHttpsClient.UploadFileAsync(fileDialog.FileName);
+                            brotherHttpsClient.UploadFileAsync(fileDialog.FileName).GetAwaiter().GetResult();
                             Log.Info($"File {fileDialog.FileName} successfully uploaded to the brother machine (ID {machine.ID}).");
                         }
                         catch (HttpException he)
