@@ -34,11 +34,11 @@ namespace ElmeTia.ViewModel.Commands.Testing
                     IModalProgressView progressWindow = viewFactory.CreateModalProgressView(
                         ResManager.GetString(StrKeys.IDS_UPLOADING_DEVICE_DESCRIPTION),
                         ResManager.GetString(StrKeys.IDS_UPLOADING),
-                        async (object sender, DoWorkEventArgs e) =>
+                        (object sender, DoWorkEventArgs e) =>
                         {
                             // Upload errors are caught and logged inside UploadFileAsync, so
                             // nothing propagates to the progress window.
-                            await UploadFileAsync(fileDialog.FileName, machine.ID);
+                            UploadFileAsync(fileDialog.FileName, machine.ID).GetAwaiter().GetResult();
                         },
                         false,
                         true);
