@@ -1,6 +1,7 @@
 using ElmeTia.Model;
 using DraneZa;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using Ixsara.Collections;
@@ -149,11 +150,11 @@ namespace ElmeTia.ViewModel.DesignTimeViewModels
             // Five queue entries with sizes from 5000 up to 25000000. design4.PES appears twice
             // with the same size but a different second time value.
             Designs = new System.Collections.Generic.List<DesignViewModel>() {
-                new DesignViewModel(new DesignFileItem("design1.DST", 5000, DateTime.Parse("15/08/2020 07:22:16"), DateTime.Parse("5/10/2020 07:22:16"))),
-                new DesignViewModel(new DesignFileItem("design4.PES", 128000, DateTime.Parse("18/08/2020 23:50:56"), DateTime.Parse("12/01/2008 01:12:56"))),
-                new DesignViewModel(new DesignFileItem("design2.EMB", 25000, DateTime.Parse("15/08/2020 07:25:18")   , DateTime.Parse("15/08/2020 07:22:16"))),
-                new DesignViewModel(new DesignFileItem("design3.EMB", 25000000, DateTime.Parse("17/08/2020 08:30:00") , DateTime.Parse("15/08/2020 07:22:16"))),
-                new DesignViewModel(new DesignFileItem("design4.PES", 128000, DateTime.Parse("18/08/2020 23:50:56"), DateTime.Parse("15/08/2020 07:22:16")))};
+                new DesignViewModel(new DesignFileItem("design1.DST", 5000, DateTime.ParseExact("15/08/2020 07:22:16", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture), DateTime.ParseExact("5/10/2020 07:22:16", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture))),
+                new DesignViewModel(new DesignFileItem("design4.PES", 128000, DateTime.ParseExact("18/08/2020 23:50:56", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture), DateTime.ParseExact("12/01/2008 01:12:56", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture))),
+                new DesignViewModel(new DesignFileItem("design2.EMB", 25000, DateTime.ParseExact("15/08/2020 07:25:18", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture)   , DateTime.ParseExact("15/08/2020 07:22:16", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture))),
+                new DesignViewModel(new DesignFileItem("design3.EMB", 25000000, DateTime.ParseExact("17/08/2020 08:30:00", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture) , DateTime.ParseExact("15/08/2020 07:22:16", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture))),
+                new DesignViewModel(new DesignFileItem("design4.PES", 128000, DateTime.ParseExact("18/08/2020 23:50:56", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture), DateTime.ParseExact("15/08/2020 07:22:16", "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture)))};
         }
     }
 
