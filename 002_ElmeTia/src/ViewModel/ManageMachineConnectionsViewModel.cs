@@ -50,6 +50,7 @@ namespace ElmeTia.ViewModel
                 // ConnectionCommands depends on the type of the selection, so bindings to it are
                 // told to refresh.
                 RaisePropertyChangedEvent(nameof(ConnectionCommands));
+                RaisePropertyChangedEvent(nameof(EditConnectionCommand));
             }
         }
 
@@ -229,7 +230,8 @@ namespace ElmeTia.ViewModel
                 else if (e.Action == NotifyCollectionChangedAction.Reset)
                 {
                     // ToList takes a snapshot, because removing from Connections while enumerating
-                    // it would throw. Only device entries are cleared; machine entries stay.
+                    // it would throw. Only device entries are cleared and then rebuilt from the
+                    // view; machine entries stay.
                     foreach (IMachineConnectionViewModel o in Connections.ToList())
                     {
                         if (o is IDeviceViewModel oldDevice)
@@ -237,6 +239,11 @@ namespace ElmeTia.ViewModel
                             Connections.Remove(oldDevice);
                             viewModelFactory.Destroy(oldDevice);
                         }
+                    }
+
+                    foreach (object o in deviceManager.DevicesView)
+                    {
+                        Connections.Add(viewModelFactory.CreateDeviceViewModel(o as DeviceModel));
                     }
                 }
                 else if (e.Action == NotifyCollectionChangedAction.Replace && e.NewItems != null)
