@@ -42,7 +42,7 @@ namespace ElmeTia.Tests.Support
         [ModuleInitializer]
         internal static void Install()
         {
-            DraneZa.ResourceDictionary.TheResources = new TestStrings(Path.Combine(RepositoryRoot, "002_ElmeTia", "src", "Resources", "Strings.xaml"));
+            DraneZa.ResourceDictionary.TheResources = new TestStrings(Path.Combine(RepositoryRoot, "ElmeTia", "src", "Resources", "Strings.xaml"));
         }
     }
 }
