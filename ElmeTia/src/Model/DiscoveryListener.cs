@@ -149,7 +149,7 @@ namespace ElmeTia.Model
             {
                 Log.Info("Received a UDP packet from unrecognized system: " + packet);
             }
-            else if (discoveryRequest.Version == 0) // Parsed, but had the unknown version (0).
+            else if (discoveryRequest.Version == DiscoveryRequestVersion.Invalid) // Parsed, but had the unknown version (0).
             {
                 Log.Info("Discovery request has invalid version: " + packet);
             }

@@ -85,8 +85,8 @@ namespace ElmeTia.Model.DeviceAPI
             {
                 // Handle http errors.
                 return
-                        httpException.StatusCode == (HttpStatusCode)422
-                     || httpException.StatusCode == (HttpStatusCode)425
+                        httpException.StatusCode == (HttpStatusCode)HttpStatusCodeEx.UnprocessableEntity
+                     || httpException.StatusCode == (HttpStatusCode)HttpStatusCodeEx.TooEarly
                      || httpException.StatusCode == HttpStatusCode.BadRequest
                      || httpException.StatusCode == HttpStatusCode.NotFound
                      || httpException.StatusCode == HttpStatusCode.Forbidden

@@ -83,9 +83,9 @@ namespace ElmeTia.Model.DeviceAPI
                     return $"{(int)code}: Internal server error.";
                 // HttpStatusCode in .NET Framework has no named members for 425 and 422, hence the
                 // casts.
-                case (HttpStatusCode)425:
+                case (HttpStatusCode)HttpStatusCodeEx.TooEarly:
                     return $"{(int)code}: Too Early. Target is not ready to serve the request.";
-                case (HttpStatusCode)422:
+                case (HttpStatusCode)HttpStatusCodeEx.UnprocessableEntity:
                     return $"{(int)code}: Unprocessable Entity. There is something wrong with the data in the request.";
                 default:
                     return $"{(int)code} HTTP status code received.";

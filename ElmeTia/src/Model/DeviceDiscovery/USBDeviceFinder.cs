@@ -317,7 +317,7 @@ namespace ElmeTia.Model.DeviceDiscovery
 
                 propertyValues.Add(Encoding.Unicode.GetString(buffer, i, j));
 
-                i += j + 2;
+                i += j + utf16CharSize;
             }
 
             return propertyValues;

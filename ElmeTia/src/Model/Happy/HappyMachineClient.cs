@@ -136,7 +136,7 @@ namespace ElmeTia.Model.Happy
             // The whole reply must arrive in a single read of exactly 66 bytes. A split or merged
             // read fails this attempt.
             var bytesRead = stream.Read(buffer, buffer.Length);
-            if (bytesRead != 66)
+            if (bytesRead != HappyMachineConstants.initialCommandResponseLength)
             {
                 return false;
             }
@@ -158,14 +158,14 @@ namespace ElmeTia.Model.Happy
             }
 
             //ends with 
-            var payloadSuffix = buffer.Skip(66 - suffixLength).Take(suffixLength);
+            var payloadSuffix = buffer.Skip(HappyMachineConstants.initialCommandResponseLength - suffixLength).Take(suffixLength);
             if (!payloadSuffix.SequenceEqual(HappyMachineConstants.initialCommandResponseSuffix))
             {
                 return false;
             }
 
             // Bytes after 66 are not returned, so the fixed offsets used by the caller stay valid.
-            responsePayload = buffer.Take(66).ToArray();
+            responsePayload = buffer.Take(HappyMachineConstants.initialCommandResponseLength).ToArray();
             return true;
         }
 
@@ -211,7 +211,7 @@ namespace ElmeTia.Model.Happy
             var buffer = new byte[HappyMachineConstants.READ_BUFFER_SIZE];
 
             var bytesRead = stream.Read(buffer, buffer.Length);
-            if (bytesRead != 15)
+            if (bytesRead != HappyMachineConstants.checkMachineStateResponseLength)
             {
                 return false;
             }
@@ -231,13 +231,13 @@ namespace ElmeTia.Model.Happy
             }
 
             //response suffix
-            var responseSuffixBuffer = buffer.Skip(prefixLength + responsePrefixLength + 5).Take(HappyMachineConstants.checkMachineStateResponseSuffix.Length);
+            var responseSuffixBuffer = buffer.Skip(prefixLength + responsePrefixLength + HappyMachineConstants.checkMachineStateResponsePayloadLength).Take(HappyMachineConstants.checkMachineStateResponseSuffix.Length);
             if (!responseSuffixBuffer.SequenceEqual(HappyMachineConstants.checkMachineStateResponseSuffix))
             {
                 return false;
             }
 
-            responsePayload = buffer.Skip(prefixLength + responsePrefixLength).Take(5).ToArray();
+            responsePayload = buffer.Skip(prefixLength + responsePrefixLength).Take(HappyMachineConstants.checkMachineStateResponsePayloadLength).ToArray();
             return true;
         }
 
@@ -249,7 +249,7 @@ namespace ElmeTia.Model.Happy
         {
             using (var sourceStream = new FileStream(headerPath, FileMode.Open, FileAccess.Read))
             {
-                byte[] headerData = new byte[3072];
+                byte[] headerData = new byte[MAX_CHUNK_SIZE];
                 sourceStream.Read(headerData, 0, MAX_CHUNK_SIZE);
 
                 stream.Write(
@@ -284,13 +284,13 @@ namespace ElmeTia.Model.Happy
                 var fileLength = fileInfo.Length;
                 // Example: a 7000-byte file gives 3 chunks of 3072, 3072 and 856 bytes. An empty
                 // file gives 0 chunks and goes straight to the polling below.
-                var chunkCount = (int)Math.Ceiling(fileLength / 3072.0);
+                var chunkCount = (int)Math.Ceiling(fileLength / (double)MAX_CHUNK_SIZE);
                 var buffer = new byte[HappyMachineConstants.READ_BUFFER_SIZE];
 
                 for (var i = 0; i < chunkCount; i++)
                 {
-                    var packetData = new byte[3072];
-                    sourceStream.Read(packetData, 0, (int)Math.Min(3072, (fileLength - (i * MAX_CHUNK_SIZE))));
+                    var packetData = new byte[MAX_CHUNK_SIZE];
+                    sourceStream.Read(packetData, 0, (int)Math.Min(MAX_CHUNK_SIZE, (fileLength - (i * MAX_CHUNK_SIZE))));
 
                     // Packet numbers are 1-based and written in BitConverter's platform byte
                     // order. Counts above 32767 do not fit Int16 and wrap.
@@ -352,10 +352,10 @@ namespace ElmeTia.Model.Happy
         {
             responsePayload = null;
 
-            var packetLength = 16;
+            var packetLength = HappyMachineConstants.checkUploadResponseLength;
             var prefixLength = HappyMachineConstants.machineMessagePrefix.Length;
             var responsePrefixLength = HappyMachineConstants.checkUploadResponsePrefix.Length;
-            var responseIdLength = 4;
+            var responseIdLength = HappyMachineConstants.skippableBytesFromPayloadLength;
             var responsePayloadLength = HappyMachineConstants.uploadSuccessPayload.Length;
             var buffer = new byte[HappyMachineConstants.READ_BUFFER_SIZE];
 

@@ -119,7 +119,7 @@ namespace ElmeTia.Model.Happy
             var buffer = new byte[HappyMachineConstants.READ_BUFFER_SIZE];
             var bytesRead = stream.Read(buffer, 0, buffer.Length);
 
-            if (bytesRead != 66)
+            if (bytesRead != HappyMachineConstants.initialCommandResponseLength)
             {
                 throw new InvalidOperationException("Could not get machine details.");
             }

@@ -82,7 +82,7 @@ namespace ElmeTia.Model.Happy
 
             var bytesRead = stream.Read(buffer, 0, buffer.Length);
             // The state reply must be exactly 15 bytes with 'S' at index 7.
-            if(bytesRead != 15 || buffer[7] != 'S')
+            if(bytesRead != HappyMachineConstants.checkMachineStateResponseLength || buffer[7] != 'S')
             {
                 throw new InvalidOperationException($"Happy Machine is unavailable right now, try again later.");
             }
@@ -94,7 +94,7 @@ namespace ElmeTia.Model.Happy
         /// </summary>
         private void UploadHeader(string headerPath, NetworkStream stream)
         {
-            var chunk1TapeData = new byte[3 * 1024];
+            var chunk1TapeData = new byte[MAX_CHUNK_SIZE];
 
             using (var fileStream = new FileStream(headerPath, FileMode.Open, FileAccess.Read))
             {
@@ -124,7 +124,7 @@ namespace ElmeTia.Model.Happy
                 // Example: a 7,000-byte file gives 3 chunks of 3,072, 3,072 and 856 bytes, and the
                 // last one is padded with 2,216 zeros.
                 var chunkCount = (int)Math.Ceiling(fileSize / (double)MAX_CHUNK_SIZE);
-                var chunkTapeData = new byte[3 * 1024];
+                var chunkTapeData = new byte[MAX_CHUNK_SIZE];
                 var curBytesRead = 0;
 
                 var readBuffer = new byte[HappyMachineConstants.READ_BUFFER_SIZE];
