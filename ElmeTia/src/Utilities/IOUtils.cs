@@ -147,10 +147,8 @@ namespace ElmeTia.Utilities
         private static void Swap(ref string a, ref string b)
         {
             var temp = a;
-            var tempB = b;
-
+            a = b;
             b = temp;
-            a = tempB;
         }
     }
 }

@@ -276,7 +276,7 @@ namespace ElmeTia.Utilities
             if(attributes.Length < 1)
                 return null;
             
-            return (attributes.GetValue(0)as GuidAttribute)?.Value.ToString();
+            return (attributes.GetValue(0) as GuidAttribute)?.Value;
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace ElmeTia.Model.Brother
                 RaisePropertyChangedEvent(nameof(StorageUsed));
             }
         }
-        public double StorageUsed => (double)(MemorySize - MemoryAvailable) / (double)MemorySize;
+        public double StorageUsed => (double)(MemorySize - MemoryAvailable) / MemorySize;
         public string FirmwareVersion
         {
             get => _firmwareVersion;

@@ -109,8 +109,7 @@ namespace ElmeTia.View.Behaviours
 
         private static void OnDropCommandChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
         {
-            var val = e.NewValue;
-            var command = val as ICommand;
+            var command = e.NewValue as ICommand;
             if (command != null)
             {
                 var dataGridRow = depObj as DataGridRow;
@@ -150,8 +149,7 @@ namespace ElmeTia.View.Behaviours
         /// </summary>
         private static void OnDragEnterCommandChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
         {
-            var val = e.NewValue;
-            var command = val as ICommand;
+            var command = e.NewValue as ICommand;
             if (command != null)
             {
                 var dataGridRow = depObj as DataGridRow;
@@ -174,8 +172,7 @@ namespace ElmeTia.View.Behaviours
 
         private static void OnDragLeaveCommandChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
         {
-            var val = e.NewValue;
-            var command = val as ICommand;
+            var command = e.NewValue as ICommand;
             if (command != null)
             {
                 var dataGridRow = depObj as DataGridRow;
@@ -201,8 +198,7 @@ namespace ElmeTia.View.Behaviours
         /// </summary>
         private static void OnMouseDoubleClickCommandChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
         {
-            var val = e.NewValue;
-            var command = val as ICommand;
+            var command = e.NewValue as ICommand;
             if (command != null)
             {
                 var dataGridRow = depObj as DataGridRow;

@@ -76,14 +76,14 @@ namespace ElmeTia.View.Behaviours
         {
             component = WPFUtils.FindLastChildAtMousePosition(component);
 
-            string topic = (string)GetTopicId(component);
+            string topic = GetTopicId(component);
 
             // Walks up visual parents in the same way as CanFindUrl. Executed only runs after
             // CanExecute has returned true.
             while (component != null && String.IsNullOrEmpty(topic))
             {
                 component = System.Windows.Media.VisualTreeHelper.GetParent(component);
-                topic = (string)GetTopicId(component);
+                topic = GetTopicId(component);
             }
             return HelpUrls.GetHelpUrl(topic);
         }

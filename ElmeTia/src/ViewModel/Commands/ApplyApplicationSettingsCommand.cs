@@ -29,7 +29,7 @@ namespace ElmeTia.ViewModel.Commands
                     {
                         // The Uri is built only so that a malformed address and port pair throws
                         // UriFormatException.
-                        var tmp = new Uri($"{values.Address}:{values.Port}");
+                        _ = new Uri($"{values.Address}:{values.Port}");
                         settingsProvider.ProxyAddress = values.Address;
                         settingsProvider.ProxyPort = values.Port;
                     }
