@@ -134,11 +134,11 @@ namespace ElmeTia.Model
 
             try
             {
-                JsonSerializerSettings settings = new JsonSerializerSettings() { ContractResolver = new CamelCasePropertyNamesContractResolver() };
+                JsonSerializerSettings jsonSettings = new JsonSerializerSettings() { ContractResolver = new CamelCasePropertyNamesContractResolver() };
                 // Property names are camelCase, and the get-only properties are filled through the
                 // constructor. Text that is not valid JSON throws here and falls back to the
                 // newline format.
-                discoveryRequest = JsonConvert.DeserializeObject<DiscoveryRequest>(packet, settings);
+                discoveryRequest = JsonConvert.DeserializeObject<DiscoveryRequest>(packet, jsonSettings);
             }
             catch (JsonException)
             {
@@ -170,12 +170,12 @@ namespace ElmeTia.Model
             }
 
             // Use the 3rd value in packet if it exists.
-            string serverName = split.Length == 3 ? split[2] : null;
+            string instanceID = split.Length == 3 ? split[2] : null;
 
             // Legacy packets carry no server name, so ours is used and the name check always
             // passes. The optional third field becomes InstanceID, which ShouldRespond compares
             // with ours and with LegacyPacketID.
-            return new DiscoveryRequest(DiscoveryRequestVersion.VER_01, port, embroideryHubServerName, serverName);
+            return new DiscoveryRequest(DiscoveryRequestVersion.VER_01, port, embroideryHubServerName, instanceID);
         }
 
         private void Respond(IPAddress clientAddress, DiscoveryRequest discoveryRequest)
@@ -192,9 +192,9 @@ namespace ElmeTia.Model
         private string CreateResponse()
         {
             DiscoveryResponse response = new DiscoveryResponse(DiscoveryResponseVersion.VER_02, embroideryHubServerName, HTTPAPIVersion.VER_04);
-            JsonSerializerSettings settings = new JsonSerializerSettings() { ContractResolver = new CamelCasePropertyNamesContractResolver() };
+            JsonSerializerSettings jsonSettings = new JsonSerializerSettings() { ContractResolver = new CamelCasePropertyNamesContractResolver() };
             
-            return JsonConvert.SerializeObject(response, settings);
+            return JsonConvert.SerializeObject(response, jsonSettings);
         }
 
         private string CreateLegacyResponse()

@@ -81,21 +81,21 @@ namespace ElmeTia.Utilities
         /// </summary>
         public static string GetUniqueFileName(string fileFullName, IEnumerable<string> fileList)
         {
-            string n = Path.GetFileNameWithoutExtension(fileFullName);
-            string e = Path.GetExtension(fileFullName);
+            string name = Path.GetFileNameWithoutExtension(fileFullName);
+            string extension = Path.GetExtension(fileFullName);
 
             // Special case when file starts with '.' and is considered to be part of filename, so swap them
-            if (string.IsNullOrEmpty(n))
+            if (string.IsNullOrEmpty(name))
             {
                 // ".bashrc" has an empty name and the extension ".bashrc", so after the swap it
                 // becomes ".bashrc (2)".
-                Swap(ref n, ref e);
+                Swap(ref name, ref extension);
             }
             // Special case where file name ends with '.'
-            else if (string.IsNullOrEmpty(e) && fileFullName.EndsWith("."))
+            else if (string.IsNullOrEmpty(extension) && fileFullName.EndsWith("."))
             {
                 // Keeps the trailing dot: "abc." becomes "abc (2).".
-                e += ".";
+                extension += ".";
             }
 
 
@@ -111,14 +111,14 @@ namespace ElmeTia.Utilities
                     // Second or later name duplicate - increment existing number
                     fileCounter++;
 
-                    // n and e come from the original name, so only the counter changes between
-                    // iterations.
-                    fileFullName = $"{n} ({fileCounter}){e}";
+                    // name and extension come from the original name, so only the counter
+                    // changes between iterations.
+                    fileFullName = $"{name} ({fileCounter}){extension}";
                 }
                 else
                 {
                     // First name duplicate
-                    fileFullName = n + " (2)" + e;
+                    fileFullName = name + " (2)" + extension;
                 }
             }
 
@@ -132,9 +132,9 @@ namespace ElmeTia.Utilities
         /// </summary>
         public static string MakeRelativePath(string from, string to)
         {
-            Uri fromUri = new Uri(to);
-            Uri toUri = new Uri(from);
-            return Uri.UnescapeDataString(toUri.MakeRelativeUri(fromUri).ToString());
+            Uri fromUri = new Uri(from);
+            Uri toUri = new Uri(to);
+            return Uri.UnescapeDataString(fromUri.MakeRelativeUri(toUri).ToString());
         }
 
         /// <summary>

@@ -63,15 +63,15 @@ namespace ElmeTia.View {
             CancelRoutedEventArgs e) {
             if (command.CanExecute(commandArgs)) {
                 // Cancels the wizard step when the command reports that it did not succeed.
-                void Func(object cmdSender, CommandCompletedEventArgs<bool> cmdCompletedArgs) {
+                void CancelStepOnFailure(object cmdSender, CommandCompletedEventArgs<bool> cmdCompletedArgs) {
                     if (!cmdCompletedArgs.ReturnValue) {
                         e.Cancel = true;
                     }
                 }
 
-                command.CommandCompleted += Func;
+                command.CommandCompleted += CancelStepOnFailure;
                 command.Execute(commandArgs);
-                command.CommandCompleted -= Func;
+                command.CommandCompleted -= CancelStepOnFailure;
             } else {
                 e.Cancel = true;
             }

@@ -9,7 +9,7 @@ namespace ElmeTia.ViewModel
         private readonly Model.Product.IProdDiff prodDiff;
 
         private bool _pullAutoDelete;
-        private bool _powerAutoDelete;
+        private bool _keepDesignsOnPower;
 
         public IDeviceViewModel DeviceVM { get; }
 
@@ -25,8 +25,8 @@ namespace ElmeTia.ViewModel
         /// </summary>
         public bool KeepDesignsOnPower
         {
-            get => _powerAutoDelete;
-            set => SetProperty(ref _powerAutoDelete, value, nameof(KeepDesignsOnPower));
+            get => _keepDesignsOnPower;
+            set => SetProperty(ref _keepDesignsOnPower, value, nameof(KeepDesignsOnPower));
         }
 
         public bool DesignQueueEnabled => prodDiff.HasFeature(Model.Product.ProductFeature.FEATURE_EMBROIDERY_CONNECT_DESIGN_QUEUE);

@@ -71,12 +71,12 @@ namespace ElmeTia.ViewModel
             {
                 InitNetworkList();
             }
-            foreach (WifiNetworkData decodedNetwork in encodedNetworks)
+            foreach (WifiNetworkData networkData in encodedNetworks)
             {
                 // SSIDs arrive hex-encoded. They must be decoded before the comparison with
                 // NetworkSSID below can match.
-                string ssid = IOUtils.DecodeHexString(decodedNetwork.ssid);
-                IEnumerable<WifiAuth> auths = decodedNetwork.auth.Select(authString => WifiUtils.StringToSecurityType(authString));
+                string ssid = IOUtils.DecodeHexString(networkData.ssid);
+                IEnumerable<WifiAuth> auths = networkData.auth.Select(authString => WifiUtils.StringToSecurityType(authString));
                 NetworkInformationViewModel network = new NetworkInformationViewModel(ssid, auths.ToArray());
 
                 // A scanned network with the configured SSID becomes the chosen entry and resets

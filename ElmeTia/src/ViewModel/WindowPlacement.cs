@@ -38,8 +38,8 @@ namespace ElmeTia.ViewModel
                 {
                     using (UTF8StringWriter sw = new UTF8StringWriter())
                     {
-                        XmlSerializer xsl = new XmlSerializer(typeof(WINDOWPLACEMENT));
-                        xsl.Serialize(sw, this);
+                        XmlSerializer serializer = new XmlSerializer(typeof(WINDOWPLACEMENT));
+                        serializer.Serialize(sw, this);
                         return sw.ToString();
                     }
                 }
@@ -57,10 +57,10 @@ namespace ElmeTia.ViewModel
                 {
                     using (var stringReader = new StringReader(placementXml))
                     {
-                        var reader = new XmlSerializer(typeof(WINDOWPLACEMENT));
+                        var serializer = new XmlSerializer(typeof(WINDOWPLACEMENT));
                         // Deserialization replaces the whole struct, including whatever length
                         // value was stored in the XML.
-                        this = (WINDOWPLACEMENT)reader.Deserialize(stringReader);
+                        this = (WINDOWPLACEMENT)serializer.Deserialize(stringReader);
                     }
                     // length is reset to the real struct size after loading instead of keeping the
                     // stored value.

@@ -122,9 +122,9 @@ namespace ElmeTia.Model.Brother
             // come back as null and are dropped.
             var discoveredMachines = (await Task.WhenAll(discoveredSnmpDevices.Select(snmpDevice => InitDiscoveredMachineAsync(snmpDevice)))).Where(discoveredMachine => discoveredMachine != null).Distinct(macAddressComparer).ToList();
 
-            foreach (var adapter in snmpDiscoverers)
+            foreach (var snmpDiscoverer in snmpDiscoverers)
             {
-                snmpDiscovererFactory.Destroy(adapter);
+                snmpDiscovererFactory.Destroy(snmpDiscoverer);
             }
 
             return discoveredMachines;

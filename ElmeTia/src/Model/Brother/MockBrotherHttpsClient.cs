@@ -68,7 +68,7 @@ namespace ElmeTia.Model.Brother
                 throw new HttpException(StatusStatusCode, StatusStatusCode + " thrown.");
             }
 
-            var responseString = GetStatusMockJSONResposne();
+            var responseString = GetStatusMockJSONResponse();
             var deserializeObject = JsonConvert.DeserializeObject<BrotherMachineGetStatusResponse>(responseString);
             return Task.FromResult(deserializeObject);
         }
@@ -134,7 +134,7 @@ namespace ElmeTia.Model.Brother
             }}",(int)MachineOEM, MachineId, Needles, PostSize);
         }
 
-        private string GetStatusMockJSONResposne()
+        private string GetStatusMockJSONResponse()
         {
             // Capacity is fixed; only free space follows AvailableSpace.
             return string.Format(@"

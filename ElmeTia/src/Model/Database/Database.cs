@@ -264,14 +264,14 @@ namespace ElmeTia.Model.Database
 
             lock (dbContextLock)
             {
-                var existingDevice = dbContext.BrotherMachines.Find(brotherMachine.ID);
+                var existingMachine = dbContext.BrotherMachines.Find(brotherMachine.ID);
 
-                if (existingDevice != null)
+                if (existingMachine != null)
                 {
                     // Owned OutputFileType values must be copied separately; the entity's
                     // SetValues does not reach them.
-                    dbContext.Entry(existingDevice).CurrentValues.SetValues(brotherMachine);
-                    dbContext.Entry(existingDevice.OutputFileType).CurrentValues.SetValues(brotherMachine.OutputFileType);
+                    dbContext.Entry(existingMachine).CurrentValues.SetValues(brotherMachine);
+                    dbContext.Entry(existingMachine.OutputFileType).CurrentValues.SetValues(brotherMachine.OutputFileType);
                 }
                 else
                 {
@@ -289,14 +289,14 @@ namespace ElmeTia.Model.Database
 
             lock (dbContextLock)
             {
-                var existingDevice = dbContext.HappyMachines.Find(happyMachine.ID);
+                var existingMachine = dbContext.HappyMachines.Find(happyMachine.ID);
 
-                if (existingDevice != null)
+                if (existingMachine != null)
                 {
                     // Same as the other helpers: owned OutputFileType values are copied on their
                     // own entry.
-                    dbContext.Entry(existingDevice).CurrentValues.SetValues(happyMachine);
-                    dbContext.Entry(existingDevice.OutputFileType).CurrentValues.SetValues(happyMachine.OutputFileType);
+                    dbContext.Entry(existingMachine).CurrentValues.SetValues(happyMachine);
+                    dbContext.Entry(existingMachine.OutputFileType).CurrentValues.SetValues(happyMachine.OutputFileType);
                 }
                 else
                 {

@@ -87,7 +87,7 @@ namespace ElmeTia.Model.DeviceAPI
             try
             {
                 using (var port = new DeviceSerialPort(connection.COMPort))
-                using (var dataReceivedEventWraper = new SerialDataReceivedEventWrapper(port, Port_DataReceived))
+                using (var dataReceivedEventWrapper = new SerialDataReceivedEventWrapper(port, Port_DataReceived))
                 {
                     // Runs before serialization so encrypting subclasses can change state that
                     // ToJSONString picks up. The base does nothing.

@@ -63,7 +63,7 @@ namespace ElmeTia.Model.DeviceDiscovery
             lock (deviceCacheLock)
             {
                 var deviceID = eventData.deviceId;
-                var deviceCacheData = deviceCache.FirstOrDefault(timerJanitor => timerJanitor.DeviceID == deviceID);
+                var deviceCacheData = deviceCache.FirstOrDefault(timer => timer.DeviceID == deviceID);
                 if (deviceCacheData == null)
                 {
                     // Elapsed handlers take the same lock, so even a timer that fires at once
@@ -103,7 +103,7 @@ namespace ElmeTia.Model.DeviceDiscovery
             lock (deviceCacheLock)
             {
                 // Unknown device IDs are ignored here and in UnpauseTimeout.
-                var deviceCacheData = deviceCache.FirstOrDefault(timerJanitor => timerJanitor.DeviceID == deviceID);
+                var deviceCacheData = deviceCache.FirstOrDefault(timer => timer.DeviceID == deviceID);
                 if (deviceCacheData != null)
                     deviceCacheData.Pause();
             }
@@ -113,7 +113,7 @@ namespace ElmeTia.Model.DeviceDiscovery
         {
             lock (deviceCacheLock)
             {
-                var deviceCacheData = deviceCache.FirstOrDefault(timerJanitor => timerJanitor.DeviceID == deviceID);
+                var deviceCacheData = deviceCache.FirstOrDefault(timer => timer.DeviceID == deviceID);
                 if (deviceCacheData != null)
                     deviceCacheData.Unpause();
             }

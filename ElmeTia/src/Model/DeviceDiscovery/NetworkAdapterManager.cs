@@ -129,9 +129,9 @@ namespace ElmeTia.Model.DeviceDiscovery
         {
             if (device.NetworkConnection != null)
             {
-                var adaperIP = GetBestAdapterIPForClient(device.NetworkConnection.IPAddress);
-                if (!string.IsNullOrEmpty(adaperIP))
-                    return adaperIP;
+                var adapterIP = GetBestAdapterIPForClient(device.NetworkConnection.IPAddress);
+                if (!string.IsNullOrEmpty(adapterIP))
+                    return adapterIP;
             }
 
             // An explicit wifiSSID overrides the device's stored SSID; null means none was given,
@@ -200,8 +200,8 @@ namespace ElmeTia.Model.DeviceDiscovery
             if (networkInterface == null)
                 return null;
 
-            var ip = networkInterface.GetIPProperties();
-            foreach (var address in ip.UnicastAddresses)
+            var ipProperties = networkInterface.GetIPProperties();
+            foreach (var address in ipProperties.UnicastAddresses)
             {
                 // Returns the first IPv4 address in adapter order and skips IPv6 entries.
                 if (address.Address.AddressFamily == AddressFamily.InterNetwork)

@@ -68,12 +68,12 @@ namespace ElmeTia.Model.HTTPSServer
                 {
                     if (outputFileTypes.Any(outputFileType => outputFileType.Extension == Path.GetExtension(newFilePath)))
                     {
-                        var upperCaseFileInfo = new FileInfo(newFilePath);
+                        var fileInfo = new FileInfo(newFilePath);
                         // The size check only applies when MemoryAvailable is positive, and it
                         // covers both free memory and MaxUploadSize. Otherwise the file is
                         // uploaded without a size check.
                         if (machine.MemoryAvailable > 0 &&
-                            (upperCaseFileInfo.Length > machine.MemoryAvailable || upperCaseFileInfo.Length > machine.MaxUploadSize))
+                            (fileInfo.Length > machine.MemoryAvailable || fileInfo.Length > machine.MaxUploadSize))
                         {
                             // Files already sent before this one stay on the machine.
                             throw new HttpException(HttpStatusCodeEx.PayloadTooLarge, $"Memory insufficient to upload {newFilePath} to the Brother Machine.");

@@ -89,20 +89,20 @@ namespace ElmeTia.Model.HTTPSServer
         }
 
         /// <summary>
-        /// bytesUploaded is cumulative for the current file only. SetTotalFileSize must have run
+        /// bytesDownloaded is cumulative for the current file only. SetTotalFileSize must have run
         /// first.
         /// </summary>
-        private void ProgressChanged(ulong bytesUploaded)
+        private void ProgressChanged(ulong bytesDownloaded)
         {
             lock (byteLock)
             {
-                long signedBytesUploaded = (long)bytesUploaded;
+                long signedBytesDownloaded = (long)bytesDownloaded;
                 //byteChange will represent the bytes sent in a downloadProgressChanged event call
                 //it is also inconsistent across multiple downloads
-                long byteChange = signedBytesUploaded - lastFileBytesDownloaded;
+                long byteChange = signedBytesDownloaded - lastFileBytesDownloaded;
                 totalBytesDownloaded += byteChange;
                 //must reset back to the total, as lastFileBytesDownloaded must represent only this downloadProgressChanged event
-                lastFileBytesDownloaded = signedBytesUploaded;
+                lastFileBytesDownloaded = signedBytesDownloaded;
                 // For example, with a 1000-byte total, reports of 200 and then 500 give a delta of
                 // 300, a total of 500, and 50 percent.
                 ProgressPercentage = (int)(totalBytesDownloaded * 100 / fileListByteSize);

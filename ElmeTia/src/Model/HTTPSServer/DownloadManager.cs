@@ -41,16 +41,16 @@ namespace ElmeTia.Model.HTTPSServer
 
         protected (string, byte[]) DownloadFile(string name, Action<ulong> progressCallback)
         {
-            using var cutterProfileContent = new MemoryStream();
+            using var fileContent = new MemoryStream();
 
             // A false result from the SFTP manager becomes a DeviceDownloadException.
-            if (!SFTPManager.DownloadFile(Device, name, cutterProfileContent, progressCallback))
+            if (!SFTPManager.DownloadFile(Device, name, fileContent, progressCallback))
             {
                 throw new DeviceDownloadException($"Failed to download file {name} from Device {Device.Name} (Tag {Device.ID})");
             }
                 
             // Only the file name is returned, without the device directory.
-            return (Path.GetFileName(name), cutterProfileContent.ToArray());
+            return (Path.GetFileName(name), fileContent.ToArray());
         }
 
         protected long GetFileSizeInBytes(string fullFileName)

@@ -184,9 +184,9 @@ namespace ElmeTia.Model.Happy
         {
             try
             {
-                if (machineTcpClientRegistry.TryRemove(machineID, out var machine))
+                if (machineTcpClientRegistry.TryRemove(machineID, out var client))
                 {
-                    machine?.Close();
+                    client?.Close();
                     ConnectionReleased?.Invoke(this, machineID);
                 }
 

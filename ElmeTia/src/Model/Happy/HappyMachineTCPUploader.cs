@@ -94,14 +94,14 @@ namespace ElmeTia.Model.Happy
         /// </summary>
         private void UploadHeader(string headerPath, NetworkStream stream)
         {
-            var chunk1TapeData = new byte[MAX_CHUNK_SIZE];
+            var headerData = new byte[MAX_CHUNK_SIZE];
 
             using (var fileStream = new FileStream(headerPath, FileMode.Open, FileAccess.Read))
             {
-                fileStream.Read(chunk1TapeData, 0, MAX_CHUNK_SIZE);
+                fileStream.Read(headerData, 0, MAX_CHUNK_SIZE);
 
                 stream.Write(HappyMachineConstants.designHeaderPrefix, 0, HappyMachineConstants.designHeaderPrefix.Length);
-                stream.Write(chunk1TapeData, 0, chunk1TapeData.Length);
+                stream.Write(headerData, 0, headerData.Length);
                 stream.Write(HappyMachineConstants.designUploadSuffix, 0, HappyMachineConstants.designUploadSuffix.Length);
             }
 

@@ -354,14 +354,14 @@ namespace ElmeTia.Model.Interop
         /// </summary>
         public bool CheckLicenseServerConnection()
         {
-            var isSupported = false;
+            var connectionExists = false;
             // The out flag reports whether the connection and token succeeded; a non-zero status
             // throws instead of returning false.
-            var result = NativeMethods.CheckLicenseServerConnection(ref isSupported);
+            var result = NativeMethods.CheckLicenseServerConnection(ref connectionExists);
             if (result != (uint)InteropError.INTEROP_NO_ERROR)
                 throw new InteropException(result, ResManager.GetFormattedString(StrKeys.IDS_INTEROP_ERROR, result));
 
-            return isSupported;
+            return connectionExists;
         }
 
         /// <summary>

@@ -264,11 +264,11 @@ namespace ElmeTia.View.Behaviours
                         {
                             if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)
                             {
-                                var row = dataGridRow.DataContext as SftpFileViewModel;
+                                var draggedFile = dataGridRow.DataContext as SftpFileViewModel;
                                 // A row whose view model reports IsEditing is never dragged.
-                                if (row != null && !row.IsEditing)
+                                if (draggedFile != null && !draggedFile.IsEditing)
                                 {
-                                    var dragData = new DataObject(row.GetType(), row);
+                                    var dragData = new DataObject(draggedFile.GetType(), draggedFile);
                                     // DoDragDrop blocks until the drop completes or is cancelled.
                                     // Clearing the start point afterwards means the next drag
                                     // needs a fresh press.

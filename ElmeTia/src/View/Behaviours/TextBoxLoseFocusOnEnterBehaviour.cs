@@ -17,7 +17,7 @@ namespace ElmeTia.View.Behaviours
                 base.OnAttached();
                 // PreviewKeyDown runs before the TextBox handles the key, so a handled Enter never
                 // reaches it. For example, no newline is inserted when AcceptsReturn is on.
-                base.AssociatedObject.PreviewKeyDown += AssociatedObject_PreviewKeyUp;
+                base.AssociatedObject.PreviewKeyDown += AssociatedObject_PreviewKeyDown;
             }
         }
 
@@ -25,12 +25,12 @@ namespace ElmeTia.View.Behaviours
         {
             if (base.AssociatedObject != null)
             {
-                base.AssociatedObject.PreviewKeyDown -= AssociatedObject_PreviewKeyUp;
+                base.AssociatedObject.PreviewKeyDown -= AssociatedObject_PreviewKeyDown;
                 base.OnDetaching();
             }
         }
 
-        private void AssociatedObject_PreviewKeyUp(object sender, KeyEventArgs e)
+        private void AssociatedObject_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Key.Enter and Key.Return share one enum value.
             if(e.Key == Key.Enter || e.Key == Key.Return)

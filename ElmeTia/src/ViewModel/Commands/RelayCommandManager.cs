@@ -74,10 +74,10 @@ namespace ElmeTia.ViewModel.Commands
         public TResult RunCallbackCommand<TCommand, TArg, TResult>(TArg args) where TCommand : CallbackRelayCommand<TArg, TResult>
         {
             TResult result = default(TResult);
-            void rx(object sender, CommandCompletedEventArgs<TResult> e) { result = e.ReturnValue; }
+            void CaptureResult(object sender, CommandCompletedEventArgs<TResult> e) { result = e.ReturnValue; }
 
             var command = MakeCommand<TCommand>();
-            command.CommandCompleted += rx;
+            command.CommandCompleted += CaptureResult;
 
             if (command.CanExecute(args))
             {
@@ -85,7 +85,7 @@ namespace ElmeTia.ViewModel.Commands
             }
 
             // The handler is detached before the command is released.
-            command.CommandCompleted -= rx;
+            command.CommandCompleted -= CaptureResult;
             ReleaseCommand(command);
 
             return result;

@@ -25,25 +25,25 @@ namespace ElmeTia.ViewModel.Commands.ManageDevices
                 file.IsSelected = false;
             }
 
-            var tmpFolderName = "New Folder";
+            var folderName = "New Folder";
             var count = 0;
             // Picks the first unused name: "New Folder", then "New Folder (1)", "(2)" and so on.
             // If the first two exist, the result is "New Folder (2)". Names are compared
             // case-sensitively against the local list only.
-            while (device.FileCollection.Any(fileVM => fileVM.Name == tmpFolderName))
+            while (device.FileCollection.Any(fileVM => fileVM.Name == folderName))
             {
-                tmpFolderName = $"New Folder ({++count})";
+                folderName = $"New Folder ({++count})";
             }
 
             using (waitCursorFactory.CreateWaitCursor())
             {
                 // On failure nothing is added, and the selection stays cleared.
-                if ( !device.CreateFolder(tmpFolderName) )
+                if ( !device.CreateFolder(folderName) )
                 {
                     return;
                 }
 
-                var folder = device.GetFile(tmpFolderName);
+                var folder = device.GetFile(folderName);
 
                 // If the folder cannot be read back, no entry is added and no rename starts.
                 if (folder != null)

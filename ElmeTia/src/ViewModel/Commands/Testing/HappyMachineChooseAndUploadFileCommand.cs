@@ -56,12 +56,12 @@ namespace ElmeTia.ViewModel.Commands.Testing
         {
             try
             {
-                string xypFileName = Path.ChangeExtension(fileName, ".HP1");
-                if (!File.Exists(xypFileName))
+                string headerFilePath = Path.ChangeExtension(fileName, ".HP1");
+                if (!File.Exists(headerFilePath))
                 {
-                    throw new InvalidOperationException($"{xypFileName} does not exist!");
+                    throw new InvalidOperationException($"{headerFilePath} does not exist!");
                 }
-                await uploader.UploadFile(fileName, xypFileName, machineID);
+                await uploader.UploadFile(fileName, headerFilePath, machineID);
                 Log.Debug($"Successfully uploaded {fileName} to the Happy Machine (ID: {machineID})");
             }
             catch (Exception ex)

@@ -31,12 +31,12 @@ namespace ElmeTia.ViewModel.Commands.Testing
         {
             // Creates one discoverer per broadcast address. IPAddress.Parse throws FormatException
             // on a malformed address string.
-            var discoveryTasks = networkAdapterManager.GetBroadcastAdapterIPs().Select(broadcastIP => sNMPDiscovererFactory.Create(IPAddress.Parse(broadcastIP)));
+            var discoverers = networkAdapterManager.GetBroadcastAdapterIPs().Select(broadcastIP => sNMPDiscovererFactory.Create(IPAddress.Parse(broadcastIP)));
             Log.Info("Starting SNMP Discovery");
             // All discoverers run at once and are awaited together. If any throws, WhenAll
             // rethrows and no results are logged. With no adapters, only the start and finish
             // lines are logged.
-            foreach (var discoveredDevices in await Task.WhenAll(discoveryTasks.Select(discoverer => discoverer.DiscoverAsync(BrotherOIDs.searchVariableIds, CancellationToken.None))))
+            foreach (var discoveredDevices in await Task.WhenAll(discoverers.Select(discoverer => discoverer.DiscoverAsync(BrotherOIDs.searchVariableIds, CancellationToken.None))))
             {
                 foreach(var device in discoveredDevices)
                 {
