@@ -139,13 +139,21 @@ namespace ElmeTia.Model.Happy
 
         private void RemoveClient(string machineID)
         {
+            if (machineClientRegistry.TryRemove(machineID, out var client))
+            {
+                ReleaseClient(machineID, client);
+            }
+        }
+
+        /// <summary>
+        /// For a client already taken out of the registry. Close errors are logged, not thrown.
+        /// </summary>
+        private void ReleaseClient(string machineID, IHappyMachineClient client)
+        {
             try
             {
-                if (machineClientRegistry.TryRemove(machineID, out var client))
-                {
-                    CleanupClient(client);                    
-                    Log.Debug($"Removed client for {machineID}");
-                }
+                CleanupClient(client);                    
+                Log.Debug($"Removed client for {machineID}");
             }
             catch (Exception ex)
             {
@@ -210,15 +218,7 @@ namespace ElmeTia.Model.Happy
                         }
 
                         Log.Debug($"Upload failure: Machine {machineID} went offline. Removing...)");
-                        try
-                        {
-                            CleanupClient(client);
-                            Log.Debug($"Removed client for {machineID}");
-                        }
-                        catch (Exception ex)
-                        {
-                            Log.Exception(ex, "Error closing  client.");
-                        }
+                        ReleaseClient(machineID, client);
 
                         lock (onlineMachinesLock)
                         {
