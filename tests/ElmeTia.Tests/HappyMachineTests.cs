@@ -178,6 +178,25 @@ namespace ElmeTia.Tests
         }
 
         [Fact]
+        public async Task APeerThatNeverAnswersDoesNotHoldUpTheOlderListener()
+        {
+            using var listener = new HappyMachineTCPListener(new OneMACResolver(), settings);
+            var found = new TaskCompletionSource<DiscoveredHappyMachine>();
+            listener.ConnectionInitiated += (sender, e) => found.TrySetResult(e.DiscoveredMachine);
+            // StartListening's body without its message box, as ListenerWithoutMessageBox does.
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            ((TcpListener)typeof(HappyMachineTCPListener).GetField("listener", Private).GetValue(listener)).Start();
+            var listen = typeof(HappyMachineTCPListener).GetMethod("Listen", Private);
+            _ = Task.Run(() => listen.Invoke(listener, new object[] { CancellationToken.None }));
+
+            using var silentPeer = new TcpClient();
+            await silentPeer.ConnectAsync(IPAddress.Loopback, settings.HappyListeningPort);
+            await ConnectAsync("Cutting room");
+
+            Assert.Equal("Cutting room", (await found.Task.WaitAsync(TimeSpan.FromSeconds(15))).Name);
+        }
+
+        [Fact]
         public async Task TheManagerStoresTheMachineFollowsItsConnectionsAndRemovesIt()
         {
             await ConnectKnownMachineAsync();

@@ -83,6 +83,13 @@ namespace ElmeTia.Tests
 
             Assert.Equal("remount", deviceStandIn.Requests.Last(request => request.Endpoint != "leds").Endpoint);
             Assert.Equal(98, device.MemoryAvailable);
+
+            // An unmount that fails with a server error still counts, so the next operation unmounts again.
+            deviceStandIn.Fail("unmount", 500, 500, 500);
+            var plainManager = container.Resolve<ISFTPManager>();
+            Assert.True(plainManager.PathExists(device, "/EMB"));
+            Assert.True(plainManager.PathExists(device, "/EMB"));
+            Assert.Equal(5, deviceStandIn.Requests.Count(request => request.Endpoint == "unmount"));
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace ElmeTia.Model.Happy
     public class HappyMachineTCPListener : IHappyMachineTCPListener
     {
         public event EventHandler<ConnectionInitiatedEventArgs> ConnectionInitiated;
+        private const int timeoutInMilliseconds = 2000;
         private readonly TcpListener listener;
         private readonly IMACAddressResolver macAddressResolver;
         private int port;
@@ -112,6 +113,8 @@ namespace ElmeTia.Model.Happy
         {
             var machineIP = ((IPEndPoint)client.Client.RemoteEndPoint).Address;
             var stream = client.GetStream();
+            // A peer that never replies fails identification instead of holding up the accept loop.
+            stream.ReadTimeout = timeoutInMilliseconds;
             // The reply to these bytes must be exactly 66 bytes long; any extra data is drained
             // before parsing.
             stream.Write(HappyMachineConstants.initiateCommandData, 0, HappyMachineConstants.initiateCommandData.Length);
