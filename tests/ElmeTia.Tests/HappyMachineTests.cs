@@ -62,11 +62,14 @@ namespace ElmeTia.Tests
                 remove => listener.ConnectionInitiated -= value;
             }
 
-            public void StartListening(CancellationToken token)
+            public void StartListening(CancellationToken token) => StartAcceptLoop(listener, token);
+
+            /// <summary>StartListening's body without its message box, for either Happy listener.</summary>
+            public static void StartAcceptLoop(object happyListener, CancellationToken token)
             {
-                ((TcpListener)typeof(HappyMachineListener).GetField("listener", Private).GetValue(listener)).Start();
-                var listen = typeof(HappyMachineListener).GetMethod("Listen", Private);
-                Task.Run(() => listen.Invoke(listener, new object[] { token }));
+                ((TcpListener)happyListener.GetType().GetField("listener", Private).GetValue(happyListener)).Start();
+                var listen = happyListener.GetType().GetMethod("Listen", Private);
+                Task.Run(() => listen.Invoke(happyListener, new object[] { token }));
             }
         }
 
@@ -183,11 +186,7 @@ namespace ElmeTia.Tests
             using var listener = new HappyMachineTCPListener(new OneMACResolver(), settings);
             var found = new TaskCompletionSource<DiscoveredHappyMachine>();
             listener.ConnectionInitiated += (sender, e) => found.TrySetResult(e.DiscoveredMachine);
-            // StartListening's body without its message box, as ListenerWithoutMessageBox does.
-            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-            ((TcpListener)typeof(HappyMachineTCPListener).GetField("listener", Private).GetValue(listener)).Start();
-            var listen = typeof(HappyMachineTCPListener).GetMethod("Listen", Private);
-            _ = Task.Run(() => listen.Invoke(listener, new object[] { CancellationToken.None }));
+            ListenerWithoutMessageBox.StartAcceptLoop(listener, CancellationToken.None);
 
             using var silentPeer = new TcpClient();
             await silentPeer.ConnectAsync(IPAddress.Loopback, settings.HappyListeningPort);
